@@ -2,10 +2,9 @@ using System;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using nkcLog4;
 
 // IPC
-using NORITSU.IPC;
+using ZENROTIX.IPC;
 
 namespace PrinterCalibration
 {

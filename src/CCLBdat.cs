@@ -1,6 +1,5 @@
 using System.IO;
 
-using CIniFile;
 
 namespace PrinterCalibration
 {

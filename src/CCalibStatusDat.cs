@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using nkcIpcSharp;
 
 
 namespace PrinterCalibration
@@ -38,6 +37,17 @@ namespace PrinterCalibration
             IndexOutOfRange,
             DataFormatError,
             DataExists,
+        }
+
+        /// <summary>
+        /// Chart type numbers of the print-time columns (GetColumnDateTime).
+        /// </summary>
+        public enum UnitIndex
+        {
+            /// <summary>
+            /// The verify chart's print time, cleared when a correction chart has been measured.
+            /// </summary>
+            COLORIMETRY = 2,
         }
         /// <summary>
         /// Major and minor parts of the file version, taken from the first header cell by splitting

@@ -53,12 +53,12 @@ namespace PrinterCalibration
             CCalibStatusDat.Error error = m_CCalibStDat.ReadCalibStatusDat();
             // The overlay CSV is read only after the status file loads; on failure
             // m_OverlayDispData keeps its earlier value.
-            if (error == CCalibStatusDat.Error.SUCCESS)
+            if (error == CCalibStatusDat.Error.OK)
             {
                 CCsv csv = new CCsv();
 
                 // 画面表示条件ファイルを読み込む
-                if (csv.ReadCsvFile(out m_OverlayDispData, m_OverlayDispDatPath) == CCsv.Error.Success)
+                if (csv.ReadCsvFile(out m_OverlayDispData, m_OverlayDispDatPath) == CCsv.Error.OK)
                 {
                     // キャリブステータスファイルに含まれていない行を追加しておく(補正前読込ボタンを押したとき用)
                     for (int i = 1; i < m_OverlayDispData.Count; i++)

@@ -1,5 +1,4 @@
 using System;
-using nkcLog4;
 
 namespace PrinterCalibration
 {
@@ -100,7 +99,7 @@ namespace PrinterCalibration
                 // Always returns to Operation. The flag is true only for Complete with on-site
                 // EZiS enabled.
                 bool toColorimetry = false;
-                if (CSingleton.Inf.IsEnabledEZiSOnSite && e.btnKey == frmBase.ButtonKey.Complete)
+                if (CSingleton.Inf.IsEnabledEZiSOnSite && e.btnKey == frmBase.ButtonKey.OK)
                 {
                     toColorimetry = true;
                 }

@@ -292,7 +292,7 @@ namespace PrinterCalibration
                 {
                     // A failed delete is only logged. Decompression still proceeds into whatever
                     // remains in the folder.
-                    if (CFileUtility.DeleteDirectory(workFolderPath) != CFileUtility.Error.OK)
+                    if (CFileUtility.DeleteDirectory(workFolderPath) != 0)
                     {
                         logMsg = "DeleteDirectory Failure";
                         CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_WARN, logMsg);

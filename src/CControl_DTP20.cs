@@ -8,6 +8,7 @@ namespace PrinterCalibration
     /// P/Invoke bridge to the DTP20 controller DLL, loaded relative to the current directory, which
     /// Main sets to the exe folder.
     /// </summary>
+    [ErrorMessageAttriibute("SET_CARIB_TABLE", CMsgIniDef.ErrorID.ERR_2508_SET_DTP20)]
     internal class CControl_DTP20 : CColorimeterControl
     {
         public enum NotifyMsg

@@ -197,4 +197,18 @@ namespace PrinterCalibration
 		}
 		#endregion
 	}
+
+	/// <summary>
+	/// Constants of the EyeOne device library.
+	/// </summary>
+	class CONFIG
+	{
+		/// <summary>
+		/// Filter type that GetFilterType reports.
+		/// </summary>
+		public enum FILTERTYPE
+		{
+			eUVCUT = 1,
+		}
+	}
 }

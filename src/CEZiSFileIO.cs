@@ -346,7 +346,7 @@ namespace PrinterCalibration
         public Error UploadCurrentApplicationInfoXml()
         {
             CCalibStatusDatOL calibStatusDatOL = new CCalibStatusDatOL(CSingleton.Inf.BootMode, CSingleton.Inf.SerialNo, string.Empty);
-            if (calibStatusDatOL.ReadCalibStatusDat() != CCalibStatusDatOL.Error.OK)
+            if (calibStatusDatOL.ReadCalibStatusDat() != CCalibStatusDat.Error.OK)
             {
                 return Error.DataIsNothing;
             }

@@ -115,7 +115,7 @@ namespace PrinterCalibration
                                                 CMsgIniDef.ErrorID mainID,
                                                 Level level,
                                                 DispBtn dispBtn,
-                                                string[] args)
+                                                params string[] args)
         {
             return ShowErrDialog(owner, mainID, -1, level, dispBtn, args);
         }

@@ -108,5 +108,15 @@ namespace PrinterCalibration
 
             return msg;
         }
+
+        /// <summary>
+        /// メッセージID指定によるメッセージの取り出し
+        /// </summary>
+        /// <param name="msgId">指定メッセージID</param>
+        /// <returns>指定されたメッセージ</returns>
+        public String GetMessage(CMsgIniDef.MsgID msgId)
+        {
+            return GetMessage((int)msgId);
+        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using NKLogAgent;
 
 namespace PrinterCalibration
 {
@@ -55,7 +54,7 @@ namespace PrinterCalibration
 
                 // root直下のCommonDataとレジストリのCommonPathは共通データのフォルダを丸ごとコピーする為、同値のはず
                 // レジストリが存在しないと成立しないが、最優先でCommonPathを使用する
-                if (oRegistry.Open("SOFTWARE\\Talnovex\\Printer\\PrinterCalibration\\" + bootMode.ToString()) == MReg_Err.MRegOK)
+                if (oRegistry.Open("SOFTWARE\\Talnovex\\Printer\\PrinterCalibration\\" + bootMode.ToString()) == CRegistry.Error.OK)
                 {
                     // The registry default is returned as the relative ".\CommonData" without
                     // GetFullPath. It then resolves against whatever the current directory is when
@@ -72,7 +71,7 @@ namespace PrinterCalibration
 
                 // If this key cannot be opened, the three EZiS folders stay empty strings. Paths
                 // built from them then start with "\" and point at the root of the current drive.
-                if (oRegistry.Open("SOFTWARE\\Talnovex\\Zenrotix-eNet\\") == MReg_Err.MRegOK)
+                if (oRegistry.Open("SOFTWARE\\Talnovex\\Zenrotix-eNet\\") == CRegistry.Error.OK)
                 {
                     EZiS_Setting = (string)oRegistry.GetValue("SettingDir", string.Empty);
                     EZiS_Upload = (string)oRegistry.GetValue("UploadDataDir", string.Empty);

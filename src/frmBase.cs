@@ -11,7 +11,7 @@ namespace PrinterCalibration
     {
         /// <summary>
         /// Field order, sizes and the 32-character face name must match the native LOGFONT layout,
-        /// because Font.ToLogFont and Font.FromLogFont copy it field by field.
+        /// because Font.ToLogFont copies it field by field.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         public class LOGFONT
@@ -131,7 +131,7 @@ namespace PrinterCalibration
             }
             // Always normal weight, so a bold form font does not carry over.
             lg.lfWeight = FW_NORMAL;
-            target.Font = Font.FromLogFont(lg);
+            target.Font = new Font(lg.lfFaceName, Math.Abs(lg.lfHeight), lg.lfWeight >= 700 ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel, lg.lfCharSet);
         }
 
         /// <summary>

@@ -163,7 +163,7 @@ namespace PrinterCalibration
             CCalibStatusDatOL calibStatus = new CCalibStatusDatOL(CSingleton.Inf.BootMode, CSingleton.Inf.SerialNo, String.Empty);
             CCalibStatusDat.Error err = calibStatus.ReadCalibStatusDat();
             // If the read fails, the index stays -1 and an empty string is returned.
-            if (err == CCalibStatusDat.Error.SUCCESS)
+            if (err == CCalibStatusDat.Error.OK)
             {
                 for (colorMeasureCol = 0; colorMeasureCol < calibStatus.ColumnNoColorimeter; colorMeasureCol++)
                 {

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using talmevexLogCommonCs;
 
 namespace PrinterCalibration
 {
@@ -284,7 +283,7 @@ namespace PrinterCalibration
 				{
 					switch (m_ColorimeterTypeNo)
 					{
-						case (int)CModuleDef.Colorimeter.EyeOneProIO:
+						case (int)CModuleDef.Colorimeter.EyeOneUV:
 							if (!((CControl_EyeOne)m_ColorimeterCtrl).IsUVCutType())
 							{
 								//指定したEye OneがUV無しの場合
@@ -557,12 +556,12 @@ namespace PrinterCalibration
 				{
 					index = m_CCalibStDat.GetIndex(m_CalibIndex);
 
-					int status = (int)CCalibStatusDat.Status.CORRECTION_COMPLETE;
+					int status = (int)CModuleDef.Status.WaitingVerify;
 
 					// ColorCorrect Measurement
-					if (m_ChartTypeNo == (int)CModuleDef.Chart.CORRECT)
+					if (m_ChartTypeNo == (int)CModuleDef.Chart.Correct)
 					{
-						status = (int)CCalibStatusDat.Status.COLORIMETRY_OF_COLORCORRECT_COMPLETE;
+						status = (int)CModuleDef.Status.WaitingCreateCorrect;
 
 						// ColorCorrect Measurementの場合は、Printed Time を削除する
 						m_CCalibStDat.DeletePrintedTime(index, (int)CCalibStatusDat.UnitIndex.COLORIMETRY);
@@ -591,7 +590,7 @@ namespace PrinterCalibration
 					stdLabPath = CSingleton.Temp.OnSiteInfo.CorrectChartNo;
 
 					// Verify
-					if (m_ChartTypeNo == (int)CModuleDef.Chart.VERIFY)
+					if (m_ChartTypeNo == (int)CModuleDef.Chart.Verify)
 					{
 						//EZi-S検証レベルを取得
 						level = GetEZiSVerifyLevel();
@@ -616,7 +615,7 @@ namespace PrinterCalibration
 						int colorimeter = m_ColorimeterTypeNo;
 
 						// String.Emptyにすることで送らない設定になる
-						if (chart == (int)CModuleDef.Chart.CORRECT)
+						if (chart == (int)CModuleDef.Chart.Correct)
 						{
 							// For a CORRECT chart the measurement path is cleared, so no
 							// measurement is uploaded.
@@ -693,11 +692,11 @@ namespace PrinterCalibration
 
 				switch (m_ChartTypeNo)
 				{
-					case (int)CModuleDef.Chart.CORRECT:
+					case (int)CModuleDef.Chart.Correct:
 						//「補正用カラリメトリーを終了しますか？」
 						dialogResult = CMsgDialog.ShowErrDialog(this, CMsgIniDef.ErrorID.ERR_2416_END_COLORIMETRY_CORRECT, CMsgDialog.Level.Attention, CMsgDialog.DispBtn.YesNo);
 						break;
-					case (int)CModuleDef.Chart.VERIFY:
+					case (int)CModuleDef.Chart.Verify:
 						//「検証用カラリメトリーを終了しますか？」
 						dialogResult = CMsgDialog.ShowErrDialog(this, CMsgIniDef.ErrorID.ERR_2437_END_COLORIMETRY_VERIFY, CMsgDialog.Level.Attention, CMsgDialog.DispBtn.YesNo);
 						break;
@@ -739,7 +738,7 @@ namespace PrinterCalibration
 
 			if (CSingleton.Inf.IsFactoryMode)
 			{
-				if (m_ChartTypeNo == (int)CModuleDef.Chart.VERIFY)
+				if (m_ChartTypeNo == (int)CModuleDef.Chart.Verify)
 				{
 					// In factory mode verify measurements are also copied to the backup path,
 					// overwriting any earlier copy.
@@ -794,7 +793,7 @@ namespace PrinterCalibration
 
 			// ColorimetryAppInfo.dat
 			// Correctの場合のみ送る
-			if (m_ChartTypeNo == (int)CModuleDef.Chart.CORRECT)
+			if (m_ChartTypeNo == (int)CModuleDef.Chart.Correct)
 			{
 				filePath = GetUploadAppInfoDat();
 				// The AppInfo file is sent only for a CORRECT chart and only if it exists.
@@ -1143,7 +1142,7 @@ namespace PrinterCalibration
 			// UploadAppInfo.datファイルを送信して、
 			// どの機種の分光測色機で測色しているか判別する為。
 
-			return m_UploadAppInfoList[(int)CModuleDef.Chart.CORRECT][m_ColorimeterTypeNo];
+			return m_UploadAppInfoList[(int)CModuleDef.Chart.Correct][m_ColorimeterTypeNo];
 		}
 
 		/// <summary>
@@ -1171,10 +1170,10 @@ namespace PrinterCalibration
 			{
 				switch (GetVerifyResult(deltaE, m_ColorimeterTypeNo))
 				{
-					case JudgeSystem.GrayBalance.Okay:
+					case (int)CModuleDef.VerifyResult.OK:
 						return "0";
 
-					case JudgeSystem.GrayBalance.Warning:
+					case (int)CModuleDef.VerifyResult.WARNING:
 						return "1";
 
 					default:                            // JudgeSystem.GrayBalance.NG

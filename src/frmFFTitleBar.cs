@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
-using nkcIpcCs;
 
 namespace PrinterCalibration
 {
@@ -191,7 +190,7 @@ namespace PrinterCalibration
             lfg.lfCharSet = charset;                // キャラクタセット指定
             lfg.lfFaceName = fontName;              // フォント名
 
-            return Font.FromLogFont(lfg);
+            return new Font(lfg.lfFaceName, Math.Abs(lfg.lfHeight), lfg.lfWeight >= 700 ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel, lfg.lfCharSet);
         }
 
         private PointF GetPointF()

@@ -73,7 +73,7 @@ namespace PrinterCalibration
                     CCommunication.PrintChartReply reply = new CCommunication.PrintChartReply();
 
                     request.CalibIndex = m_CalibIndex;
-                    request.ChartType = CModuleDef.ChartType.TYPE_INSPECTION;
+                    request.ChartType = (int)CModuleDef.Chart.Verify;
                     request.ColorimeterType = m_ColorimeterType;
                     request.RefValueType = 1;
 
@@ -103,7 +103,7 @@ namespace PrinterCalibration
                         /*----- EZiS -----*/
                         if (CSingleton.Inf.IsEnabledEZiS) {                            
                             CEZiSFileIO ezisIO = new CEZiSFileIO();
-                            CEZiSFileIO.Error ezisError = ezisIO.UploadPrintInfoXml(m_CalibIndex, m_PaperTypeName, CModuleDef.ChartType.TYPE_INSPECTION, m_ColorimeterType, reply.ChartNo);
+                            CEZiSFileIO.Error ezisError = ezisIO.UploadPrintInfoXml(m_CalibIndex, m_PaperTypeName, (int)CModuleDef.Chart.Verify, m_ColorimeterType, reply.ChartNo);
                             // A failed upload is only logged and flushed to file; printing carries
                             // on with the next copy.
                             if (ezisError != CEZiSFileIO.Error.OK) {
@@ -205,7 +205,7 @@ namespace PrinterCalibration
             // The system-menu close command disposes the form in the same way as btnReturn. The
             // message is still passed on to the base class afterwards.
             IntPtr SC_CLOSE = new System.IntPtr(0xF060);
-            if (m.Msg == Win32Api.WM_SYSCOMMAND) {
+            if (m.Msg == frmFFTitleBar.WM_SYSCOMMAND) {
                 if (m.WParam == SC_CLOSE) {
                     base.Dispose();
                 }

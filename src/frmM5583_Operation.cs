@@ -112,7 +112,7 @@ namespace PrinterCalibration
             //
             this.InitializeComponent();
 
-            m_strWindowName = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41594_MODULE);
+            m_strWindowName = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41594_CB_MAIN);
             m_strWindowNo = "M5583";
 
             // 初期化
@@ -155,7 +155,7 @@ namespace PrinterCalibration
             try
             {
                 CCalibStatusDat.Error err = m_CCalibStDatOL.ReadCalibStatusDat();
-                if (err == CCalibStatusDat.Error.NoError)
+                if (err == CCalibStatusDat.Error.OK)
                 {
                     // 一覧の初期化
                     AddColumns();           // 一覧にヘッダカラムを追加
@@ -177,7 +177,7 @@ namespace PrinterCalibration
 
                 // When the dat read fails, no rows or timers are created and m_CountDownTimer
                 // stays null. Both chart groups are disabled so no step can start.
-                if (err != CCalibStatusDat.Error.NoError)
+                if (err != CCalibStatusDat.Error.OK)
                 {
                     grpChartLeft.Enabled = false;
                     grpChartRight.Enabled = false;
@@ -303,7 +303,7 @@ namespace PrinterCalibration
                     CCalibStatusDat.Error err = m_CCalibStDatOL.GetColorimeter(lstvData.FocusedItem.Index, out colorimeterType);
                     // Outside factory mode the combo box follows the row's colorimeter even when
                     // the read reports an error.
-                    if (!CSingleton.Inf.IsFactoryMode || (err == CCalibStatusDat.Error.NoError))
+                    if (!CSingleton.Inf.IsFactoryMode || (err == CCalibStatusDat.Error.OK))
                     {
                         this.SelectCmbColorimeter(colorimeterType);
                     }
@@ -582,7 +582,7 @@ namespace PrinterCalibration
 
                         CEZiSFileIO fileIO = new CEZiSFileIO();
                         CEZiSFileIO.Error retUpload = fileIO.UploadApplicationInfoXml(index, name, chartNo, type, colorimeter, suffix);
-                        if (retUpload != CEZiSFileIO.Error.NoError)
+                        if (retUpload != CEZiSFileIO.Error.OK)
                         {
                             logMsg = "Upload ApplicationInfo Failure, ErrorCode = " + retUpload + ", CalibIndex = " + index + ", Name = " + name + ", ChartNo = " + chartNo + ", Type = " + type + ", Colorimeter = " + colorimeter;
                             CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_WARN, logMsg);
@@ -832,7 +832,7 @@ namespace PrinterCalibration
                                                                                chartTypeNo,
                                                                                colorimeterType,
                                                                                chartNo);
-                        if (retUpload != CEZiSFileIO.Error.NoError)
+                        if (retUpload != CEZiSFileIO.Error.OK)
                         {
                             string logMsg = "Upload PrintInfo Failure, ErrorCode = " + retUpload + ", CalibIndex = " + calibIndex + ", Paper = " + GetPaperTypeName(m_CalibIndex) + ", Chart = " + chartTypeNo + ", Colorimeter = " + colorimeterType;
                             CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_WARN, logMsg);
@@ -925,10 +925,10 @@ namespace PrinterCalibration
                 int minutes = this.GetRemainingMinutes(index);
                 if (minutes > 0)
                 {
-                    string remainingMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41618_REMAINING_TIME_MINUTES);
+                    string remainingMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41618_DRYING_CORRECT);
                     if (status == 5)
                     {
-                        remainingMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41622_REMAINING_TIME_MINUTES_2);
+                        remainingMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41622_DRYING_VERIFY);
                     }
                     // Display rows drop the leading CalibIndex field, so every ColumnNo from the
                     // dat file is shifted down by one in the list view.
@@ -1007,7 +1007,7 @@ namespace PrinterCalibration
             // The verify print time is used only when the status equals VerifyChartPrinted. Every
             // other status measures from the correction print time.
             int chartTypeNo = (int)CModuleDef.Chart.Correct;
-            if (status == (int)CModuleDef.Status.VerifyChartPrinted)
+            if (status == (int)CModuleDef.Status.DryingVerify)
             {
                 chartTypeNo = (int)CModuleDef.Chart.Verify;
             }
@@ -1184,7 +1184,7 @@ namespace PrinterCalibration
                 // These defaults hold when the dialog returns anything other than No, Yes or OK:
                 // nothing is reflected, and the status becomes CorrectAndVerifyChartColorimetry.
                 int reflectType = (int)CCorrectValueCreation.ReflectType.NoRefrect;
-                int nextStatus = (int)CModuleDef.Status.CorrectAndVerifyChartColorimetry;
+                int nextStatus = (int)CModuleDef.Status.WaitingVerify;
                 DialogResult ret = this.ShowVerifyResultDialog(result);
                 switch (ret)
                 {
@@ -1195,7 +1195,7 @@ namespace PrinterCalibration
 
                     case DialogResult.Yes:          // オフライン反映ボタンを押下
                         reflectType = (int)CCorrectValueCreation.ReflectType.OfflineReflect;
-                        nextStatus = (int)CModuleDef.Status.Verification;
+                        nextStatus = (int)CModuleDef.Status.Complete;
 
                         // 最後にやると値が残らない
                         m_CCalibStDatOL.SetVerifyResult(m_ListViewIndex, result);
@@ -1203,7 +1203,7 @@ namespace PrinterCalibration
 
                     case DialogResult.OK:           // 次へボタンを押下
                         reflectType = (int)CCorrectValueCreation.ReflectType.OnlineReflect;
-                        nextStatus = (int)CModuleDef.Status.Verification;
+                        nextStatus = (int)CModuleDef.Status.Complete;
 
                         // 最後にやると値が残らない
                         m_CCalibStDatOL.SetVerifyResult(m_ListViewIndex, result);
@@ -1215,7 +1215,7 @@ namespace PrinterCalibration
                 if ((ret == DialogResult.OK) && (result != (int)CCorrectValueCreation.VerifyResultType.PassVerification))
                 {
                     // 未印刷まで戻す
-                    nextStatus = (int)CModuleDef.Status.PrintAndColorimetryCorrect;
+                    nextStatus = (int)CModuleDef.Status.WaitingPrintCorrect;
                 }
                 logMsg = "ReflectType = " + reflectType;
                 CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_INFO, logMsg);
@@ -1279,7 +1279,7 @@ namespace PrinterCalibration
                                                                     // null参照、ファイルに上書き保存してしまう可能性があるので、
                                                                     // ファイルは置いた直後に上書き保存する設計です
 
-            if (err == CLab.Error.NoError)
+            if (err == CLab.Error.OK)
             {
                 return this.GetVerifyResult(deltaE2k, colorimeterType);
             }
@@ -1359,7 +1359,7 @@ namespace PrinterCalibration
         {
             int ueType = 0;
             CCalibStatusDat.Error err = m_CCalibStDatOL.GetColorimeter(m_ListViewIndex, out ueType);
-            if (err != CCalibStatusDat.Error.NoError)
+            if (err != CCalibStatusDat.Error.OK)
             {
                 return false;
             }
@@ -1383,7 +1383,7 @@ namespace PrinterCalibration
             string datFilePath = m_CCalibStDatOL.DatPath;       // 工場モードはブートモードによって異なる
             CCommunication.Error retError = CSingleton.Com.SendFile(datFilePath);
             // A send failure is only logged; the local file keeps the new state.
-            if (retError != CCommunication.Error.NoError)
+            if (retError != CCommunication.Error.OK)
             {
                 string logMsg = "Send Failure [" + datFilePath + "]";
                 CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_WARN, logMsg);
@@ -1533,7 +1533,7 @@ namespace PrinterCalibration
         {
             int type = 0;
             CCalibStatusDat.Error err = m_CCalibStDatOL.GetColorimeter(index, out type);
-            if (err != CCalibStatusDat.Error.NoError)
+            if (err != CCalibStatusDat.Error.OK)
             {
                 return String.Empty;
             }
@@ -1555,19 +1555,19 @@ namespace PrinterCalibration
 
             switch (tmpStatus)
             {
-                case (int)CModuleDef.Status.PrintAndColorimetryCorrect:
+                case (int)CModuleDef.Status.WaitingPrintCorrect:
                     retMsg = CSingleton.Msg.GetMessage(41617);
                     break;
-                case (int)CModuleDef.Status.CorrectChartPrinted:
+                case (int)CModuleDef.Status.DryingCorrect:
                     tmpMsg = CSingleton.Msg.GetMessage(41618);
                     retMsg = tmpMsg.Replace("%d","-");
                     break;
 
-                case (int)CModuleDef.Status.ColorimetryComplete:
+                case (int)CModuleDef.Status.WaitingColorimetryCorrect:
                     retMsg = CSingleton.Msg.GetMessage(41619);
                     break;
 
-                case (int)CModuleDef.Status.Correction:
+                case (int)CModuleDef.Status.WaitingCreateCorrect:
                     if (m_CModuleSettingInfo.IsAutoReflectEnabled)
                     {
                         retMsg = CSingleton.Msg.GetMessage(42192);
@@ -1578,24 +1578,24 @@ namespace PrinterCalibration
                     }
                     break;
 
-                case (int)CModuleDef.Status.ClibrationComplete:
+                case (int)CModuleDef.Status.WaitingPrintVerify:
                     retMsg = CSingleton.Msg.GetMessage(41621);
                     break;
 
-                case (int)CModuleDef.Status.VerifyChartPrinted:
+                case (int)CModuleDef.Status.DryingVerify:
                     tmpMsg = CSingleton.Msg.GetMessage(41622);
                     retMsg = tmpMsg.Replace("%d", "-");
                     break;
 
-                case (int)CModuleDef.Status.VerifyChartColorimentry:
+                case (int)CModuleDef.Status.WaitingColorimetryVerify:
                     retMsg = CSingleton.Msg.GetMessage(41623);
                     break;
 
-                case (int)CModuleDef.Status.CorrectAndVerifyChartColorimetry:
+                case (int)CModuleDef.Status.WaitingVerify:
                     retMsg = CSingleton.Msg.GetMessage(41624);
                     break;
 
-                case (int)CModuleDef.Status.Verification:
+                case (int)CModuleDef.Status.Complete:
                     // 一旦はその他の扱い
                     retMsg = CSingleton.Msg.GetMessage(7852);
                     // In on-site mode a stored verify result of 0 shows the same text as an
@@ -1631,7 +1631,7 @@ namespace PrinterCalibration
             string retMsg = String.Empty;
             int tmpResult = 0;
             CCalibStatusDat.Error err = m_CCalibStDatOL.GetVerifyResult(index, out tmpResult);
-            if (err != CCalibStatusDat.Error.NoError)
+            if (err != CCalibStatusDat.Error.OK)
             {
                 return string.Empty;
             }
@@ -1640,15 +1640,15 @@ namespace PrinterCalibration
             switch (tmpResult)
             {
                 case (int)CCorrectValueCreation.VerifyResultType.LooseTolerance:
-                    retMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41665_LOOSE);
+                    retMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41665_FAILED);
                     break;
 
                 case (int)CCorrectValueCreation.VerifyResultType.PassVerification:
-                    retMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41664_PASS);
+                    retMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41664_PASSED);
                     break;
 
                 case (int)CCorrectValueCreation.VerifyResultType.OK:
-                    retMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_8592_OK);
+                    retMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_8592_WARNING);
                     break;
             }
 
@@ -1666,7 +1666,7 @@ namespace PrinterCalibration
         {
             DateTime tmpDateTime = new DateTime();
             CCalibStatusDat.Error err = m_CCalibStDatOL.GetPrintedTime(index, chartTypeNo, out tmpDateTime);
-            if (err != CCalibStatusDat.Error.NoError)
+            if (err != CCalibStatusDat.Error.OK)
             {
                 return string.Empty;
             }
@@ -1857,42 +1857,42 @@ namespace PrinterCalibration
             switch (btnIndex)
             {
                 case (int)ButtonID.PrintCorrect:
-                    if ((calibStatus >= (int)CModuleDef.Status.PrintAndColorimetryCorrect) && (isStandAlone == false))
+                    if ((calibStatus >= (int)CModuleDef.Status.WaitingPrintCorrect) && (isStandAlone == false))
                     {
                         isEnabled = true;
                     }
                     break;
 
                 case (int)ButtonID.ColorimetryCorrect:
-                    if (calibStatus >= (int)CModuleDef.Status.ColorimetryComplete)
+                    if (calibStatus >= (int)CModuleDef.Status.WaitingColorimetryCorrect)
                     {
                         isEnabled = true;
                     }
                     break;
 
                 case (int)ButtonID.Create:
-                    if ((calibStatus >= (int)CModuleDef.Status.Correction) && (isStandAlone == false))
+                    if ((calibStatus >= (int)CModuleDef.Status.WaitingCreateCorrect) && (isStandAlone == false))
                     {
                         isEnabled = true;
                     }
                     break;
 
                 case (int)ButtonID.PrintVerify:
-                    if ((calibStatus >= (int)CModuleDef.Status.ClibrationComplete) && (isStandAlone == false))
+                    if ((calibStatus >= (int)CModuleDef.Status.WaitingPrintVerify) && (isStandAlone == false))
                     {
                         isEnabled = true;
                     }
                     break;
 
                 case (int)ButtonID.ColorimetryVerify:
-                    if (calibStatus >= (int)CModuleDef.Status.VerifyChartColorimentry)
+                    if (calibStatus >= (int)CModuleDef.Status.WaitingColorimetryVerify)
                     {
                         isEnabled = true;
                     }
                     break;
 
                 case (int)ButtonID.Verify:
-                    if ((calibStatus >= (int)CModuleDef.Status.CorrectAndVerifyChartColorimetry) && (isStandAlone == false))
+                    if ((calibStatus >= (int)CModuleDef.Status.WaitingVerify) && (isStandAlone == false))
                     {
                         isEnabled = true;
                     }
@@ -1911,7 +1911,7 @@ namespace PrinterCalibration
             switch (btnIndex)
             {
                 case (int)ButtonID.PrintCorrect:
-                    if (calibStatus >= (int)CModuleDef.Status.PrintAndColorimetryCorrect)
+                    if (calibStatus >= (int)CModuleDef.Status.WaitingPrintCorrect)
                     {
                         isEnabled = true;
                     }
@@ -1932,28 +1932,28 @@ namespace PrinterCalibration
             switch (btnIndex)
             {
                 case (int)ButtonID.PrintCorrect:
-                    if ((0 <= calibStatus) && (calibStatus <= (int)CModuleDef.Status.Correction))       // OffLine反映以外
+                    if ((0 <= calibStatus) && (calibStatus <= (int)CModuleDef.Status.WaitingCreateCorrect))       // OffLine反映以外
                     {
                         isEnabled = true;
                     }
                     break;
 
                 case (int)ButtonID.ColorimetryCorrect:
-                    if ((2 <= calibStatus) && (calibStatus <= (int)CModuleDef.Status.Correction))       // 補正用チャート印刷以上、OffLine反映以外
+                    if ((2 <= calibStatus) && (calibStatus <= (int)CModuleDef.Status.WaitingCreateCorrect))       // 補正用チャート印刷以上、OffLine反映以外
                     {
                         isEnabled = true;
                     }
                     break;
 
                 case (int)ButtonID.Create:
-                    if (calibStatus == (int)CModuleDef.Status.Correction)
+                    if (calibStatus == (int)CModuleDef.Status.WaitingCreateCorrect)
                     {
                         isEnabled = true;
                     }
                     break;
 
                 case (int)ButtonID.PrintVerify:
-                    if ((0 <= calibStatus) && (calibStatus <= (int)CModuleDef.Status.Verification))
+                    if ((0 <= calibStatus) && (calibStatus <= (int)CModuleDef.Status.Complete))
                     {
                         isEnabled = true;
                     }
@@ -1962,7 +1962,7 @@ namespace PrinterCalibration
                 case (int)ButtonID.ColorimetryVerify:
                     // Colorimetry verify is enabled below 4 or above VerifyChartPrinted, which
                     // leaves out the statuses from 4 to VerifyChartPrinted.
-                    if ((4 > calibStatus) || (calibStatus > (int)CModuleDef.Status.VerifyChartPrinted))
+                    if ((4 > calibStatus) || (calibStatus > (int)CModuleDef.Status.DryingVerify))
                     {
                         isEnabled = true;
                     }
@@ -1971,7 +1971,7 @@ namespace PrinterCalibration
                 case (int)ButtonID.Verify:
                     // Verify is enabled below 4 or above VerifyChartColorimentry, which leaves out
                     // the statuses from 4 to VerifyChartColorimentry.
-                    if ((4 > calibStatus) || (calibStatus > (int)CModuleDef.Status.VerifyChartColorimentry))
+                    if ((4 > calibStatus) || (calibStatus > (int)CModuleDef.Status.WaitingColorimetryVerify))
                     {
                         isEnabled = true;
                     }
@@ -2070,15 +2070,15 @@ namespace PrinterCalibration
                 switch (verifyResult)
                 {
                     case (int)CCorrectValueCreation.VerifyResultType.PassVerification:
-                        verifyResultMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41664_PASS);
+                        verifyResultMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41664_PASSED);
                         break;
                     case (int)CCorrectValueCreation.VerifyResultType.OK:
-                        verifyResultMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_8592_OK);
+                        verifyResultMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_8592_WARNING);
                         break;
 
                     case (int)CCorrectValueCreation.VerifyResultType.LooseTolerance:
                     default:
-                        verifyResultMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41665_LOOSE);
+                        verifyResultMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41665_FAILED);
                         break;
 
                 }
@@ -2170,13 +2170,13 @@ namespace PrinterCalibration
             // Both the write and the send throw on failure, which stops PrintSuccess before any
             // status change.
             CCLBdat.Error retError = clbDat.WriteDefaultColorimeter(colorimeterFolderName); // ファイル名を含める想定の変数名
-            if (retError != CCLBdat.Error.NoError)
+            if (retError != CCLBdat.Error.OK)
             {
                 throw new Exception("Update CLB*.dat Failure, result = " + retError);
             }
 
             CCommunication.Error retComErr = CSingleton.Com.SendFile(datPath);
-            if (retComErr != CCommunication.Error.NoError)
+            if (retComErr != CCommunication.Error.OK)
             {
                 throw new Exception("Send CLB*.dat Failure");
             }

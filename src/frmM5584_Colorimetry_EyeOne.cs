@@ -152,10 +152,10 @@ namespace PrinterCalibration
             m_ColorimeterCtrl.PatchNum = GetPatchInfo(PatchInfo.PatchNum);
 
             switch (ChartTypeNo) {
-                case CModuleDef.ChartType.TYPE_CALIB:
+                case (int)CModuleDef.Chart.Correct:
                     CMsgDialog.ShowErrDialog(dlgOwner, CMsgIniDef.ErrorID.ERR_2446_PREPARATION_CORRECT, CMsgDialog.Level.Attention, CMsgDialog.DispBtn.OK);
                     break;
-                case CModuleDef.ChartType.TYPE_INSPECTION:
+                case (int)CModuleDef.Chart.Verify:
                     CMsgDialog.ShowErrDialog(dlgOwner, CMsgIniDef.ErrorID.ERR_2447_PREPARATION_VERIFY, CMsgDialog.Level.Attention, CMsgDialog.DispBtn.OK);
                     break;
             }
@@ -208,12 +208,15 @@ namespace PrinterCalibration
                         // 測色回路Calibrate無事完了
 
                         if (m_ColorimeterCtrl is CControl_EyeOne) {
-                            // The calibration time is stored only for these two controller types;
+                            // The calibration time is stored for these three controller types;
                             // other types are only logged.
                             CSingleton.Module.CalibDateTimeEyeOne = DateTime.Now;
                         }
                         else if (m_ColorimeterCtrl is CControl_i1Pro3) {
                             CSingleton.Module.CalibDateTimei1Pro3 = DateTime.Now;
+                        }
+                        else if (m_ColorimeterCtrl is CControl_DTP20) {
+                            CSingleton.Module.CalibDateTimeDTP20 = DateTime.Now;
                         }
                         log = "<" + DeviceTypeName + "> Calibrate DateTime:[" + DateTime.Now.ToString() + "]";
                         CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_INFO, log);

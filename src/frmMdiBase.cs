@@ -232,7 +232,7 @@ namespace PrinterCalibration
 
             // スタートポジションのセット
             if (CSingleton.Inf.IsStandAlone == false &&
-                CSingleton.Inf.BootMode != (int)BOOTMODE.FF &&
+                CSingleton.Inf.BootMode != (int)CModuleDef.BootMode.FF &&
                 (CSingleton.Inf.StartPosition.IsEmpty == false)) {
                 // The start position must be Manual, otherwise CenterScreen would replace Left/Top
                 // when the form is shown.
@@ -284,7 +284,7 @@ namespace PrinterCalibration
             const string FM_MSG = "Receive CalibrationData Failure";
 
             CCommunication.Error comRet = CSingleton.Com.ReceiveCBData(true);
-            if (comRet != CCommunication.Error.ERR_NO) {
+            if (comRet != CCommunication.Error.OK) {
                 throw new Exception(FM_MSG);
             }
         }
@@ -326,7 +326,7 @@ namespace PrinterCalibration
             }
 
             CCommunication.Error comRet = CSingleton.Com.SendFile(calibStDatDstDirPath);
-            if (comRet != CCommunication.Error.ERR_NO) {
+            if (comRet != CCommunication.Error.OK) {
                 throw new Exception(FM_MSG);
             }
 		}
@@ -409,14 +409,14 @@ namespace PrinterCalibration
                     CFileUtility.CopyFile(baseDatPath, calibDatPath, false);
 
                     CCLBdat.Error clbRet = calibDat.WriteDefaultPrinterInfo(printerName, serialNo);
-                    if (clbRet != CCLBdat.Error.ERR_NO) {
+                    if (clbRet != CCLBdat.Error.OK) {
                         throw new Exception("Write Default PrinterInfo Failure");
                     }
                 } else {
                     string strMsg = "CLB*.dat Not Found -> Create:[" + calibDatPath + "]";
                     CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_INFO, strMsg);
                     CCLBdat.Error clbRet = calibDat.CreateCLBdat(printerName, serialNo);
-                    if (clbRet != CCLBdat.Error.ERR_NO) {
+                    if (clbRet != CCLBdat.Error.OK) {
                         throw new Exception("Create CLB*.dat Failure");
                     }
                 }
@@ -425,7 +425,7 @@ namespace PrinterCalibration
                 CPathManager printerPath = new CPathManager(bootMode, serialNo);
                 // Only the second list of the jagged result is searched. -1 means no colorimeter
                 // folder was found, and the file keeps its default colorimeter.
-                string[][] colorimeterList = printerPath.GetCorrectDatList(0);
+                System.Collections.Generic.List<string[]> colorimeterList = printerPath.GetCorrectDatList(0);
                 int colorimeterIndex = CFileUtility.GetLatestFileIndex(colorimeterList[1]);  // 一覧から最新のものを取得
                 if (colorimeterIndex != -1) {
                     calibDat.WriteDefaultColorimeter(printerPath.Folder.GetColorimeterFolderName(colorimeterIndex));
@@ -435,7 +435,7 @@ namespace PrinterCalibration
                 // receives the finished file.
                 const string FM_MSG = "Send CLB*.dat Failure";
                 CCommunication.Error comRet = CSingleton.Com.SendFile(calibDatPath);
-                if (comRet != CCommunication.Error.ERR_NO) {
+                if (comRet != CCommunication.Error.OK) {
                     throw new Exception(FM_MSG);
                 }
             }
@@ -508,12 +508,12 @@ namespace PrinterCalibration
 
                 ShowChild();
 
-                if (CSingleton.Inf.BootMode == (int)BOOTMODE.FF) {
+                if (CSingleton.Inf.BootMode == (int)CModuleDef.BootMode.FF) {
                     // Created only after the message file is set, because the title font name and
                     // size come from it.
                     m_frmFFTitleBar = new frmFFTitleBar(this,
-                        CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_3000_TITLE_FONTNAME),
-                        CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_3018_TITLE_FONTSIZE));
+                        CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_3000_FONT),
+                        CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_3018_CHARSET));
 
                     m_frmFFTitleBar.Show();
                 }
@@ -546,7 +546,7 @@ namespace PrinterCalibration
             TopMost = false;
 
             // The Tick handler is attached here, so the timer only ever runs in FF mode.
-            if (CSingleton.Inf.BootMode == (int)BOOTMODE.FF) {
+            if (CSingleton.Inf.BootMode == (int)CModuleDef.BootMode.FF) {
                 // FFモードのみタイマーを使用する
                 timer1.Tick += new EventHandler(timer1_Tick);
                 timer1.Enabled = true;
@@ -647,8 +647,8 @@ namespace PrinterCalibration
 
             // 起動モードによるフォント変更
             m_frmChild.ChangeAllFont(m_frmChild,
-                CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_3000_TITLE_FONTNAME),
-                CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_3018_TITLE_FONTSIZE));
+                CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_3000_FONT),
+                CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_3018_CHARSET));
         }
 
         /// <summary>
@@ -657,7 +657,7 @@ namespace PrinterCalibration
         private void SetWindowTitle()
         {
             this.Text = m_ChildCtrl.GetWindowTitle(m_frmChild);
-            if (CSingleton.Inf.BootMode == (int)BOOTMODE.FF && m_frmFFTitleBar != null) {
+            if (CSingleton.Inf.BootMode == (int)CModuleDef.BootMode.FF && m_frmFFTitleBar != null) {
                 m_frmFFTitleBar.SetText(this.Text);
             }
 
@@ -730,7 +730,7 @@ namespace PrinterCalibration
                 CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_INFO , mesg);
                 CSingleton.Log.FileOut();
 
-                if (CSingleton.Inf.BootMode == (int)BOOTMODE.FF && m_frmFFTitleBar != null) {
+                if (CSingleton.Inf.BootMode == (int)CModuleDef.BootMode.FF && m_frmFFTitleBar != null) {
                     // The owner link is cleared so that disposing this form does not dispose the
                     // title bar before its own Close.
                     m_frmFFTitleBar.Owner = null;
@@ -859,7 +859,7 @@ namespace PrinterCalibration
                 break;
             
             case WM_SYSCOMMAND:
-                if (CSingleton.Inf.BootMode == (int)BOOTMODE.FF &&
+                if (CSingleton.Inf.BootMode == (int)CModuleDef.BootMode.FF &&
                     (m.WParam.ToInt32() & 0xFFF0) == SC_MOVE) { 	// 移動メニュー
                     break;
                 } else if (m_isMinimizeEnabled == false &&

@@ -25,9 +25,8 @@ namespace PrinterCalibration
         private const int BTN_SPACING = 10;
 
         /// <summary>
-        /// Managed copy of the Win32 LOGFONT, filled by Font.ToLogFont and read back by
-        /// Font.FromLogFont. Field order and the 32-character face name must keep the native
-        /// layout.
+        /// Managed copy of the Win32 LOGFONT, filled by Font.ToLogFont. Field order and the
+        /// 32-character face name must keep the native layout.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         private class LOGFONT
@@ -549,7 +548,7 @@ namespace PrinterCalibration
                 logfont.lfHeight += 3;
                 logfont.lfWeight = FW_NORMAL;
 
-                ctrl.Font = Font.FromLogFont(logfont);
+                ctrl.Font = new Font(logfont.lfFaceName, Math.Abs(logfont.lfHeight), logfont.lfWeight >= 700 ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel, logfont.lfCharSet);
             }
         }
 

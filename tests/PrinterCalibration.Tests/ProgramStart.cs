@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using HarmonyLib;
+using PrinterCalibration;
+
+namespace PrinterCalibration.Tests
+{
+    /// <summary>
+    /// Starts the program's own shared state (CSingleton) as the program would for a given command
+    /// line, in a fresh run folder. The only seam: CStartUpParameter reads its arguments from here
+    /// instead of from the process command line; everything else runs the program's own code.
+    /// </summary>
+    internal static class ProgramStart
+    {
+        private static string[] s_Args = { "PrinterCalibration.exe" };
+        private static bool s_Patched;
+
+        /// <summary>Folder of the test assembly: the run folder's files lie beside it.</summary>
+        public static readonly string BinFolder = Path.GetDirectoryName(typeof(ProgramStart).Assembly.Location);
+
+        public static string[] CommandLineArgs()
+        {
+            return (string[])s_Args.Clone();
+        }
+
+        private static IEnumerable<CodeInstruction> UseTestCommandLine(IEnumerable<CodeInstruction> code)
+        {
+            return code.MethodReplacer(AccessTools.Method(typeof(Environment), nameof(Environment.GetCommandLineArgs)),
+                AccessTools.Method(typeof(ProgramStart), nameof(CommandLineArgs)));
+        }
+
+        /// <summary>Sets the command line only; CStartUpParameter built after this reads it.</summary>
+        public static void SetCommandLine(params string[] args)
+        {
+            if (!s_Patched)
+            {
+                new Harmony("PrinterCalibration.Tests").Patch(AccessTools.Method(typeof(CStartUpParameter), "GetCommandLineArgs"),
+                    transpiler: new HarmonyMethod(typeof(ProgramStart), nameof(UseTestCommandLine)));
+                s_Patched = true;
+            }
+            List<string> list = new List<string> { Path.Combine(BinFolder, "PrinterCalibration.exe") };
+            list.AddRange(args);
+            s_Args = list.ToArray();
+        }
+
+        /// <summary>
+        /// Makes a fresh run folder (with MSG\), makes it current as CMain does, and builds the
+        /// program's shared objects for these switches. Returns the folder.
+        /// </summary>
+        public static string Run(params string[] args)
+        {
+            string folder = NewFolder();
+            CopyTree(Path.Combine(BinFolder, "MSG"), Path.Combine(folder, "MSG"));
+            Directory.SetCurrentDirectory(folder);
+            SetCommandLine(args);
+            RuntimeHelpers.RunClassConstructor(typeof(CSingleton).TypeHandle);
+            typeof(CSingleton).TypeInitializer.Invoke(null, null);
+            return folder;
+        }
+
+        public static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "pctest", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        public static void CopyTree(string src, string dst)
+        {
+            Directory.CreateDirectory(dst);
+            foreach (string file in Directory.GetFiles(src))
+            {
+                File.Copy(file, Path.Combine(dst, Path.GetFileName(file)), true);
+            }
+            foreach (string dir in Directory.GetDirectories(src))
+            {
+                CopyTree(dir, Path.Combine(dst, Path.GetFileName(dir)));
+            }
+        }
+
+        /// <summary>Calls a non-public method of the program's object or type.</summary>
+        public static object Call(object target, string method, params object[] args)
+        {
+            Type type = target as Type ?? target.GetType();
+            MethodInfo info = AccessTools.Method(type, method);
+            return info.Invoke(info.IsStatic ? null : target, args);
+        }
+
+        public static T Field<T>(object target, string field)
+        {
+            return (T)AccessTools.Field(target.GetType(), field).GetValue(target);
+        }
+    }
+}
