@@ -29,4 +29,4 @@ $(RUN)/%: stubs/placeholders/%
 test: all
 	dotnet build tests/PrinterCalibration.Tests/PrinterCalibration.Tests.csproj -nologo -v q
 	cp -r $(RUN)/. $(TESTBIN)/
-	cd $(TESTBIN) && MONO_IOMAP=all xvfb-run -a mono $(XUNIT) PrinterCalibration.Tests.dll -parallel none
+	cd $(TESTBIN) && MONO_IOMAP=all MONO_REGISTRY_PATH=$(CURDIR)/$(TESTBIN)/registry xvfb-run -a mono $(XUNIT) PrinterCalibration.Tests.dll -parallel none -noshadow

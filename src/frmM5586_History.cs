@@ -1200,7 +1200,12 @@ namespace PrinterCalibration
 
 			// Cell 0 holds the cartridge name and cell 1 its date.
 			dgvCartridge.ColumnCount = 2;
-			dgvCartridge.AutoResizeRowHeadersWidth(DataGridViewRowHeadersWidthSizeMode.AutoSizeToAllHeaders);
+			// Mono throws for row headers that are hidden (RowHeadersVisible is false), where
+			// Windows resizes nothing.
+			if (dgvCartridge.RowHeadersVisible)
+			{
+				dgvCartridge.AutoResizeRowHeadersWidth(DataGridViewRowHeadersWidthSizeMode.AutoSizeToAllHeaders);
+			}
 			for (int Count = 0; Count < dgvCartridge.ColumnCount; Count++)
 			{
 				dgvCartridge.Columns[Count].SortMode = DataGridViewColumnSortMode.NotSortable;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using HarmonyLib;
+using Microsoft.Win32;
 using PrinterCalibration;
 
 namespace PrinterCalibration.Tests
@@ -17,6 +18,9 @@ namespace PrinterCalibration.Tests
     {
         private static string[] s_Args = { "PrinterCalibration.exe" };
         private static bool s_Patched;
+
+        /// <summary>Exit codes the program passed to Environment.Exit; the process goes on.</summary>
+        public static readonly List<int> ExitCodes = new List<int>();
 
         /// <summary>Folder of the test assembly: the run folder's files lie beside it.</summary>
         public static readonly string BinFolder = Path.GetDirectoryName(typeof(ProgramStart).Assembly.Location);
@@ -32,18 +36,36 @@ namespace PrinterCalibration.Tests
                 AccessTools.Method(typeof(ProgramStart), nameof(CommandLineArgs)));
         }
 
-        /// <summary>Sets the command line only; CStartUpParameter built after this reads it.</summary>
-        public static void SetCommandLine(params string[] args)
+        private static bool RecordExit(int exitCode)
+        {
+            ExitCodes.Add(exitCode);
+            return false;
+        }
+
+        /// <summary>
+        /// Sets the command line only; CStartUpParameter and CMain read it from then on, with the
+        /// executable in exeFolder.
+        /// </summary>
+        public static void SetCommandLineIn(string exeFolder, params string[] args)
         {
             if (!s_Patched)
             {
-                new Harmony("PrinterCalibration.Tests").Patch(AccessTools.Method(typeof(CStartUpParameter), "GetCommandLineArgs"),
-                    transpiler: new HarmonyMethod(typeof(ProgramStart), nameof(UseTestCommandLine)));
+                Harmony harmony = new Harmony("PrinterCalibration.Tests");
+                HarmonyMethod useArgs = new HarmonyMethod(typeof(ProgramStart), nameof(UseTestCommandLine));
+                harmony.Patch(AccessTools.Method(typeof(CStartUpParameter), "GetCommandLineArgs"), transpiler: useArgs);
+                harmony.Patch(AccessTools.Method(typeof(CMain), "Main"), transpiler: useArgs);
+                harmony.Patch(AccessTools.Method(typeof(Environment), nameof(Environment.Exit)),
+                    prefix: new HarmonyMethod(typeof(ProgramStart), nameof(RecordExit)));
                 s_Patched = true;
             }
-            List<string> list = new List<string> { Path.Combine(BinFolder, "PrinterCalibration.exe") };
+            List<string> list = new List<string> { Path.Combine(exeFolder, "PrinterCalibration.exe") };
             list.AddRange(args);
             s_Args = list.ToArray();
+        }
+
+        public static void SetCommandLine(params string[] args)
+        {
+            SetCommandLineIn(BinFolder, args);
         }
 
         /// <summary>
@@ -55,6 +77,14 @@ namespace PrinterCalibration.Tests
             string folder = NewFolder();
             CopyTree(Path.Combine(BinFolder, "MSG"), Path.Combine(folder, "MSG"));
             Directory.SetCurrentDirectory(folder);
+            // As start.sh does: the remote utility's folders lie in the run folder.
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Talnovex\Zenrotix-eNet"))
+            {
+                foreach (string[] value in new[] { new[] { "SettingDir", "Setting" }, new[] { "UploadDataDir", "Upload" }, new[] { "DownloadFilesDir", "Download" } })
+                {
+                    key.SetValue(value[0], Directory.CreateDirectory(Path.Combine(folder, "EZiS", value[1])).FullName);
+                }
+            }
             SetCommandLine(args);
             RuntimeHelpers.RunClassConstructor(typeof(CSingleton).TypeHandle);
             typeof(CSingleton).TypeInitializer.Invoke(null, null);
