@@ -13,6 +13,7 @@ all: managed $(NATIVE) $(DEVICES) $(PLACEHOLDERS)
 
 managed:
 	dotnet build src/PrinterCalibration.csproj -nologo -v q
+	dotnet build stubs/controller/Controller.csproj -nologo -v q
 
 $(RUN)/lib%.so: stubs/native/%.c
 	@mkdir -p $(@D)
