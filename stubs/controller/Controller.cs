@@ -54,6 +54,8 @@ its exit code. Options, /KEY=value:
   /FUNCBTN=0|1   sets FunctionBtn in the data set's CBMSetting.ini
   /CSTVER=x.yy   version written into the CalibSt template (a new one makes the module merge)
   /RESET         start again from the shipped data set (drops the printer folder and state)
+  /SERVE         serve only, until its input ends: the module is started by someone else
+                 (the tests) with /IF= the calib-info INI this prints
 While it runs, a line on its input: ""offline"" sends OffLine (0xD000) to the module;
 /PRINT=, /PRINTTIME= or /FAIL= change those options.
 ";
@@ -64,7 +66,7 @@ While it runs, a line on its input: ""offline"" sends OffLine (0xD000) to the mo
             { "M", "0" }, { "LV", "0" }, { "PR", "PRN1" }, { "PRS", "" }, { "SN", ShippedSerial },
             { "REMOTE", "0" }, { "VERIFY", "1" }, { "LANG", "ENGLISH" }, { "DATE", "0" },
             { "LEFT", "" }, { "TOP", "" }, { "PRINT", "ok" }, { "PRINTTIME", "2" }, { "FAIL", "" },
-            { "FUNCBTN", "" }, { "CSTVER", "" }, { "RESET", "" },
+            { "FUNCBTN", "" }, { "CSTVER", "" }, { "RESET", "" }, { "SERVE", "" },
         };
 
         private static readonly Dictionary<uint, string> Names = new Dictionary<uint, string>
@@ -124,8 +126,16 @@ While it runs, a line on its input: ""offline"" sends OffLine (0xD000) to the mo
             Server.BeginMessageReceive(0);
             Thread worker = new Thread(Worker) { IsBackground = true };
             worker.Start();
-            new Thread(ReadConsole) { IsBackground = true }.Start();
+            Thread console = new Thread(ReadConsole) { IsBackground = true };
+            console.Start();
             Log("IPC server " + serverName + ", module " + targetName + ", data set " + dataDir);
+            if (O("SERVE") != "")
+            {
+                Log("serving, /IF=" + infoIni);
+                console.Join();
+                Server.EndMessageReceive();
+                return 0;
+            }
 
             string moduleArgs = Arg("/M=" + O("M")) + " " + Arg("/LV=" + O("LV")) + " " + Arg("/PR=" + O("PR"))
                 + (O("PRS") != "" ? " " + Arg("/PRS=" + O("PRS")) : "") + " " + Arg("/SN=" + serial) + " " + Arg("/IF=" + infoIni);

@@ -74,7 +74,12 @@ namespace PrinterCalibration.Tests
         /// </summary>
         public static string Run(params string[] args)
         {
-            string folder = NewFolder();
+            return RunIn(NewFolder(), args);
+        }
+
+        /// <summary>As Run, in a run folder kept from an earlier start.</summary>
+        public static string RunIn(string folder, params string[] args)
+        {
             CopyTree(Path.Combine(BinFolder, "MSG"), Path.Combine(folder, "MSG"));
             Directory.SetCurrentDirectory(folder);
             // As start.sh does: the remote utility's folders lie in the run folder.
