@@ -9,7 +9,7 @@ TESTBIN := tests/PrinterCalibration.Tests/bin
 XUNIT := $(HOME)/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 
 .PHONY: all managed test
-all: managed $(NATIVE) $(DEVICES) $(PLACEHOLDERS)
+all: managed $(NATIVE) $(DEVICES) $(RUN)/Colorimeter/Measurement.txt $(PLACEHOLDERS)
 
 managed:
 	dotnet build src/PrinterCalibration.csproj -nologo -v q
@@ -22,6 +22,10 @@ $(RUN)/lib%.so: stubs/native/%.c
 $(RUN)/Colorimeter/%.dll: stubs/colorimeter/%.c stubs/colorimeter/measurement.c stubs/colorimeter/measurement.h
 	@mkdir -p $(@D)
 	gcc -shared -fPIC -O2 -Wall -pthread -Istubs/colorimeter -o $@ $< stubs/colorimeter/measurement.c
+
+$(RUN)/Colorimeter/Measurement.txt: stubs/colorimeter/Measurement.txt
+	@mkdir -p $(@D)
+	cp $< $@
 
 $(RUN)/%: stubs/placeholders/%
 	@mkdir -p $(@D)
