@@ -243,7 +243,10 @@ int cm_interval_ms(void)
 
 int cm_first_delay_ms(void)
 {
-	return 3 * cm_interval_ms();
+	/* The screens start measuring in their constructor and their Notify posts to the window with
+	 * BeginInvoke, which needs the window to exist: never sooner than 1 s. */
+	int ms = 3 * cm_interval_ms();
+	return ms < 1000 ? 1000 : ms;
 }
 
 void cm_sleep_ms(int ms)

@@ -47,7 +47,7 @@ CM_LOCAL int cm_connected(const char *device);
 CM_LOCAL int cm_error_strip(void);
 /* COLORIMETER_INTERVAL_MS, default 1000: the pause between strips. */
 CM_LOCAL int cm_interval_ms(void);
-/* The pause before the first strip after measuring starts: 3 intervals. */
+/* The pause before the first strip after measuring starts: 3 intervals, at least 1 s. */
 CM_LOCAL int cm_first_delay_ms(void);
 CM_LOCAL void cm_sleep_ms(int ms);
 /* One line on stderr, prefixed with the stand-in's name. */

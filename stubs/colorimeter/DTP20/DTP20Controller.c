@@ -7,7 +7,7 @@
  * the getters return 0 = success). After StartColorimetry it calls the notify callback from its
  * own thread: first GetTID (3), then GetData (1) with the 0-based strip number as nType for each
  * strip of the measurement input, COLORIMETER_INTERVAL_MS apart (the first after three
- * intervals, so the screen is shown by then). GetLineData(nStrip, nIndex) answers patch nIndex
+ * intervals, at least 1 s, so the screen is shown by then). GetLineData(nStrip, nIndex) answers patch nIndex
  * of input line nStrip; the DTP20 reads whole strips, so nIndex counts the chart's left skip
  * patches too and an input line for it holds the skip patches as well (LeftSkip + Patch +
  * RightSkip triples).

@@ -7,8 +7,8 @@
  * GetSerialNo return 0 = success). GetFilterType reports 1 (CONFIG.FILTERTYPE.eUVCUT) when
  * COLORIMETER_UVCUT=1, else 0. After StartColorimetry it calls the notify callback from its own
  * thread with GetData (1) and the 0-based strip number as nType for each strip of the
- * measurement input, COLORIMETER_INTERVAL_MS apart (the first after three intervals, so the
- * screen is shown by then); the screen passes that number back to GetLineData(nStrip, nIndex),
+ * measurement input, COLORIMETER_INTERVAL_MS apart (the first after three intervals, at least
+ * 1 s, so the screen is shown by then); the screen passes that number back to GetLineData(nStrip, nIndex),
  * which answers patch nIndex of input line nStrip. ClearData keeps the data (it can be read
  * again).
  *

@@ -6,8 +6,8 @@
  * It reports a connected, calibrated i1Pro3 with serial number 4040001 (Init and Calibrate
  * return 0 = success). The program's own scan thread polls IsPressButton and then calls
  * ScanColorData: the stand-in "presses the button" once per strip of the measurement input,
- * the first press three COLORIMETER_INTERVAL_MS (default 1000) after the first poll following
- * Calibrate (so the screen is shown by then), then one interval after each scan; a press the
+ * the first press three COLORIMETER_INTERVAL_MS (default 1000; at least 1 s) after the first
+ * poll following Calibrate (so the screen is shown by then), then one interval after each scan; a press the
  * program discards is repeated one interval later. ScanColorData(maxcnt, value) writes
  * min(maxcnt, patches of the strip) "L a b" float triples of the next strip and returns that
  * count. Calibrate (and Init/Release) start again at strip 0 and reread the input. After the
