@@ -336,6 +336,7 @@ namespace PrinterCalibration
             // 共通
             list.Add(@"\" + m_File.ModuleSettingIni);
             list.Add(@"\" + m_File.OverlayDisplayDat);
+            list.Add(@"\" + m_File.SchemaXsd);
 
             // 補正 ディレクトリ直下
             list.Add(m_Folder.Correct + @"\" + m_File.CLBDat);        // CLBdatPath

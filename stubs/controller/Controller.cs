@@ -435,7 +435,7 @@ While it runs, a line on its input: ""offline"" sends OffLine (0xD000) to the mo
 
         /// <summary>
         /// SendAllFile: unpacks the archive into the data set, over the files there. Files the
-        /// archive does not carry stay (the module's backups leave out NkcRemoteCalibration.xsd).
+        /// archive does not carry stay.
         /// </summary>
         private static bool Unpack(string archive)
         {
