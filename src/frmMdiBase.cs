@@ -488,6 +488,11 @@ namespace PrinterCalibration
 
         private void frmMdiBase_Load(Object sender, EventArgs e)
         {
+            // Mono raises Load again when the FF title bar sets ShowInTaskbar, which recreates
+            // this window's handle.
+            if (m_ChildCtrl != null) {
+                return;
+            }
             try {
                 ChangeBackColor();
 
@@ -555,17 +560,18 @@ namespace PrinterCalibration
 
         /// <summary>
         /// Fires every 500 ms until both this form and the FF title bar are visible. It then
-        /// activates the bar, brings this form to the front once, and stops. m_frmFFTitleBar was
+        /// brings this form to the front once, activates the bar, and stops. m_frmFFTitleBar was
         /// created in Load, which runs before Shown.
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
         {
             if (this.Visible == true) {
                 if (m_frmFFTitleBar.Visible == true) {
-                    m_frmFFTitleBar.Activate();
                     TopMost = true;
                     Application.DoEvents();
                     TopMost = false;
+                    // Activated last: under Mono an owned window is not kept above its owner.
+                    m_frmFFTitleBar.Activate();
                     timer1.Enabled = false;
                 }
             }

@@ -8,9 +8,9 @@ namespace PrinterCalibration.Tests
     [Collection("Program")]
     public class ControllerBootTests
     {
-        internal static frmMdiBase Boot(string folder, ControllerRun controller, string level, Dialogs dialogs)
+        internal static frmMdiBase Boot(string folder, ControllerRun controller, string level, Dialogs dialogs, string mode = "0")
         {
-            ProgramStart.RunIn(folder, controller.Switches(level));
+            ProgramStart.RunIn(folder, controller.Switches(level, mode));
             ProgramStart.ExitCodes.Clear();
             frmMdiBase mdi = new frmMdiBase();
             mdi.Show();
