@@ -66,9 +66,9 @@ namespace PrinterCalibration
 			List<string> retList = new List<string>(Environment.GetCommandLineArgs());
 
 			string mode = Extraction(retList.ToArray(), CEnumLinkTextAttribute.GetText(SW.MODE));
-			// A lone argument without /M, for example "a.xml", is rewritten to "/XML=a.xml", so an
-			// XML file can be passed bare.
-			if (retList.Count == 2 && string.IsNullOrEmpty(mode))
+			// A lone argument without /M or /XML, for example "a.xml", is rewritten to "/XML=a.xml",
+			// so an XML file can be passed bare.
+			if (retList.Count == 2 && string.IsNullOrEmpty(mode) && string.IsNullOrEmpty(Extraction(retList.ToArray(), CEnumLinkTextAttribute.GetText(SW.XML_PATH))))
 			{
 				retList[1] = CEnumLinkTextAttribute.GetText(SW.XML_PATH) + "=" + retList[1];
 			}
