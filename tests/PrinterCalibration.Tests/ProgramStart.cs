@@ -90,6 +90,7 @@ namespace PrinterCalibration.Tests
                     key.SetValue(value[0], Directory.CreateDirectory(Path.Combine(folder, "EZiS", value[1])).FullName);
                 }
             }
+            File.WriteAllText(Path.Combine(folder, "EZiS", "Setting", "ClientSetting.inf"), "[SETTING]\r\nAccountNo=ACC0001\r\nStoreID=ST01\r\n");
             SetCommandLine(args);
             RuntimeHelpers.RunClassConstructor(typeof(CSingleton).TypeHandle);
             typeof(CSingleton).TypeInitializer.Invoke(null, null);
