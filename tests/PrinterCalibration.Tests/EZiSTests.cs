@@ -129,6 +129,7 @@ namespace PrinterCalibration.Tests
                 Assert.Equal("2025/11/10 09:00|Correction Chart|None|Yes|Yes|Remote", string.Join("|", list.Items[2].SubItems.Cast<ListViewItem.ListViewSubItem>().Skip(1).Select(s => s.Text)));
                 DataGridView cartridges = ProgramStart.Field<CBMDataGridView>(history, "dgvCartridge");
                 Assert.Equal("2025/10/01 08:00|-", cartridges.Rows[0].Cells[1].Value + "|" + cartridges.Rows[2].Cells[1].Value);
+                Assert.StartsWith("Last updated: ", ProgramStart.Field<Label>(history, "lblLastUpdate").Text);
                 Assert.False(ProgramStart.Field<Button>(history, "btnRead").Enabled);
 
                 // Delivered while the screen is open: read, created from and applied to index 1.
