@@ -181,7 +181,7 @@ namespace PrinterCalibration
             // that column is the one read.
             if (colorMeasureCol != -1)
             {
-                int row = calibStatus.GetIndex(clbIndex);
+                int row = calibStatus.GetData().FindIndex(data => data[0] == clbIndex.ToString("000000"));
                 int value = 0;
                 // The cell holds a message ID, and a cell that cannot be parsed gives ID 0.
                 Int32.TryParse(calibStatus.GetData(row)[colorMeasureCol], out value);

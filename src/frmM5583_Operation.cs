@@ -212,8 +212,7 @@ namespace PrinterCalibration
             {
                 // GetCalibIndex needs a focused row; FocusedItem.Index is read directly.
                 this.GetCalibIndex();
-                // GetIndex maps the CalibIndex back to the row position in the dat data.
-                int index = m_CCalibStDatOL.GetIndex(m_CalibIndex);
+                int index = m_ListViewIndex;
                 int status = 0;
                 m_CCalibStDatOL.GetStatus(index, out status);
 
@@ -327,7 +326,7 @@ namespace PrinterCalibration
         private void btnChangeStatus_Click(object sender, EventArgs e)
         {
             this.GetCalibIndex();
-            int index = m_CCalibStDatOL.GetIndex(m_CalibIndex);
+            int index = m_ListViewIndex;
 
             int tmpStatus = 0;
             m_CCalibStDatOL.GetStatus(index, out tmpStatus);
@@ -775,7 +774,7 @@ namespace PrinterCalibration
             int colorimeterType,
             string chartNo)
         {
-            int index = m_CCalibStDatOL.GetIndex(calibIndex);
+            int index = m_ListViewIndex;
             // A verify chart moves the row to status 5, and a correction chart to status 1. A new
             // correction print also removes the verify print time.
             int nextStatus = 5;
@@ -807,7 +806,7 @@ namespace PrinterCalibration
                 m_CCalibStDatOL.WriteCalibStatusDat();
                 this.ListViewUpDate(index, false);
 
-                // The timer slot used is the data row index, so it must match the slot that
+                // The timer slot used is the shown row, so it must match the slot that
                 // RemainingMinutesUpDate later releases.
                 this.RunCountDownTimer(index);      // ここでないとタイマーが機能しない
 
