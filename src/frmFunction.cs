@@ -51,7 +51,8 @@ namespace PrinterCalibration
         private void btnReturn_Click(object sender, EventArgs e) {
             string log = "[Close] " + this.Text;
             CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_INFO, log);
-            base.Dispose();
+            // Mono's modal loop never ends for a disposed dialog; Close ends it and the caller disposes it.
+            this.Close();
         }
 
         /// <summary>
@@ -322,7 +323,8 @@ namespace PrinterCalibration
             this.numCounts.Name = "numCounts";
             this.numCounts.Size = new System.Drawing.Size(45, 23);
             this.numCounts.TabIndex = 2;
-            this.numCounts.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
+            // Mono draws right-aligned up-down text under the spin buttons, so the count is left-aligned.
+            this.numCounts.TextAlign = System.Windows.Forms.HorizontalAlignment.Left;
             this.numCounts.Value = new decimal(new int[] {
             1,
             0,
