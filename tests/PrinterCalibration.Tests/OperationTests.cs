@@ -330,7 +330,6 @@ namespace PrinterCalibration.Tests
             using (Dialogs dialogs = new Dialogs())
             {
                 Environment.SetEnvironmentVariable("COLORIMETER_INTERVAL_MS", "50");
-                string data = Path.Combine(controller.PrinterFolder, "CBDATA", "Correct", "EyeOne");
                 frmM5583_Operation op = Open(controller, "2", dialogs, null, "000001,41725,1,2,," + Stamp(90) + ",", "000002,41726,1,0,,,");
                 Assert.Equal(new[] { true, true, false, true, true, true },
                     new[] { "btnPrintLeft", "btnColorimetryLeft", "btnCreate", "btnPrintRight", "btnColorimetryRight", "btnVerify" }.Select(b => Enabled(op, b)));
@@ -365,7 +364,7 @@ namespace PrinterCalibration.Tests
                 Assert.True(dialogs.Showed("No.2522"));
                 Assert.True(dialogs.Showed("No.2523"));
                 Assert.True(controller.Logged("CreateCorrectValue  /CI=1 | /N=EyeOne | /CNO=AB1234500009"));
-                Dialogs.Pump(4000);
+                Dialogs.Pump(500);
                 Assert.Equal("4", Row(1)[3]);
                 Assert.IsType<frmM5583_Operation>(Child());
                 s_Mdi.ExitProcess(0);
