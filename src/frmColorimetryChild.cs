@@ -596,6 +596,11 @@ namespace PrinterCalibration
 						level = GetEZiSVerifyLevel();
 						stdLabPath = CSingleton.Temp.OnSiteInfo.VerifyChartNo;
 					}
+					else if (m_ChartTypeNo == (int)CModuleDef.Chart.Correct)
+					{
+						// SendFiles が補正チャートの後に送る UploadAppInfo.dat を作る
+						CreateUploadAppInfo(CSingleton.Inf.IsDirectColorimetry ? CSingleton.Inf.EZiS.RemoteChartNo : stdLabPath);
+					}
 
 					CEZiSFileIO ezi = new CEZiSFileIO();
 					CEZiSFileIO.Error ezierror = CEZiSFileIO.Error.OK;
