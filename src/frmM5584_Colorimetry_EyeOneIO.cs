@@ -82,8 +82,7 @@ namespace PrinterCalibration
 			// 
 			// frmM5584_Colorimetry_EyeOneIO
 			// 
-			this.AutoScaleDimensions = new System.Drawing.SizeF(9F, 16F);
-			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			// AutoScaleDimensions/AutoScaleMode come from the EyeOne screen; set again here, Mono rescales the patch-line buttons off their rows
 			this.ClientSize = new System.Drawing.Size(790, 614);
 			this.Controls.Add(this.btnDummy);
 			this.Controls.Add(this.btnCancel);
