@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using HarmonyLib;
 using PrinterCalibration;
 using Xunit;
+using static PrinterCalibration.Tests.StandAloneTests;
 
 namespace PrinterCalibration.Tests
 {
@@ -101,17 +102,6 @@ namespace PrinterCalibration.Tests
                 Click(Child(mdi), "btnOperation");
             }
             return mdi;
-        }
-
-        private static frmBase Child(frmMdiBase mdi)
-        {
-            return ProgramStart.Field<frmBase>(mdi, "m_frmChild");
-        }
-
-        private static void Click(Control screen, string button)
-        {
-            ProgramStart.Field<Button>(screen, button).PerformClick();
-            Dialogs.Pump(100);
         }
 
         /// <summary>Chooses a CalibSt row on Operation and clicks a measure button.</summary>

@@ -21,12 +21,12 @@ namespace PrinterCalibration.Tests
             return mdi;
         }
 
-        private static frmBase Child(frmMdiBase mdi)
+        internal static frmBase Child(frmMdiBase mdi)
         {
             return ProgramStart.Field<frmBase>(mdi, "m_frmChild");
         }
 
-        private static void Click(Control screen, string button)
+        internal static void Click(Control screen, string button)
         {
             ProgramStart.Field<Button>(screen, button).PerformClick();
             Dialogs.Pump(100);
