@@ -19,7 +19,7 @@ $(RUN)/lib%.so: stubs/native/%.c
 	@mkdir -p $(@D)
 	gcc -shared -fPIC -O2 -Wall -o $@ $<
 
-$(RUN)/Colorimeter/%.dll: stubs/colorimeter/%.c stubs/colorimeter/measurement.c stubs/colorimeter/measurement.h
+$(RUN)/Colorimeter/%.dll: stubs/colorimeter/%.c stubs/colorimeter/measurement.c $(wildcard stubs/colorimeter/*.h)
 	@mkdir -p $(@D)
 	gcc -shared -fPIC -O2 -Wall -pthread -Istubs/colorimeter -o $@ $< stubs/colorimeter/measurement.c
 

@@ -35,27 +35,7 @@ enum { MSG_GETDATA = 1, MSG_OFFLINE = 2, MSG_ERROR = 3 };
 
 static cm_feeder feeder = CM_FEEDER(DEVICE, MSG_GETDATA, MSG_ERROR, 0);
 
-CM_EXPORT int Init(void)
-{
-	cm_feeder_stop(&feeder);
-	cm_load(DEVICE);
-	return 0;
-}
-
-CM_EXPORT void End(void)
-{
-	cm_feeder_stop(&feeder);
-}
-
-CM_EXPORT int IsConnected(void)
-{
-	return cm_connected(DEVICE) ? 1 : 0;
-}
-
-CM_EXPORT int IsCalibrated(void)
-{
-	return cm_connected(DEVICE) ? 1 : 0;
-}
+#include "strip_device.h"
 
 CM_EXPORT int GetFilterType(void)
 {
@@ -63,52 +43,7 @@ CM_EXPORT int GetFilterType(void)
 	return (env && strcmp(env, "1") == 0) ? FILTER_UVCUT : FILTER_OTHER;
 }
 
-CM_EXPORT int Calibration(void)
-{
-	if (!cm_connected(DEVICE))
-		return CM_ERR_NOT_CONNECTED;
-	cm_sleep_ms(cm_interval_ms() / 2);
-	return 0;
-}
-
-CM_EXPORT int StartColorimetry(cm_notify_fn notify)
-{
-	if (!cm_connected(DEVICE))
-		return CM_ERR_NOT_CONNECTED;
-	cm_feeder_stop(&feeder);
-	cm_load(DEVICE);
-	return cm_feeder_start(&feeder, notify) == 0 ? 0 : 1;
-}
-
-CM_EXPORT void EndColorimetry(void)
-{
-	cm_feeder_stop(&feeder);
-}
-
-CM_EXPORT int GetLineData(int nStrip, int nIndex, cm_lab *pColor)
-{
-	if (!pColor)
-		return 1;
-	return cm_get(nStrip, nIndex, pColor) == 0 ? 0 : 1;
-}
-
 CM_EXPORT void ClearData(void)
 {
 }
 
-CM_EXPORT int GetSerialNo(uint64_t *ulSerialNo)
-{
-	if (!ulSerialNo)
-		return 1;
-	if (!cm_connected(DEVICE)) {
-		*ulSerialNo = 0;
-		return CM_ERR_NOT_CONNECTED;
-	}
-	*ulSerialNo = SERIAL_NO;
-	return 0;
-}
-
-__attribute__((destructor)) static void unload(void)
-{
-	cm_feeder_cancel(&feeder);
-}
