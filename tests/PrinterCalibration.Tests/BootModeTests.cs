@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 using PrinterCalibration;
 using Xunit;
+using static PrinterCalibration.Tests.Screens;
 
 namespace PrinterCalibration.Tests
 {
@@ -13,7 +14,7 @@ namespace PrinterCalibration.Tests
             using (ControllerRun controller = new ControllerRun())
             using (Dialogs dialogs = new Dialogs())
             {
-                frmMdiBase mdi = ControllerBootTests.Boot(ProgramStart.NewFolder(), controller, "2", dialogs, "2");
+                frmMdiBase mdi = Start(ProgramStart.NewFolder(), controller.Switches("2", "2"));
                 Dialogs.Pump(700);
 
                 frmFFTitleBar bar = ProgramStart.Field<frmFFTitleBar>(mdi, "m_frmFFTitleBar");

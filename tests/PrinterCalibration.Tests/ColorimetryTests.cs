@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using HarmonyLib;
 using PrinterCalibration;
 using Xunit;
-using static PrinterCalibration.Tests.StandAloneTests;
+using static PrinterCalibration.Tests.Screens;
 
 namespace PrinterCalibration.Tests
 {
@@ -96,7 +96,7 @@ namespace PrinterCalibration.Tests
                 lines[i + 1] = lines[i + 1].Substring(0, 13) + rows[i] + ",,,";
             }
             File.WriteAllLines(template, lines);
-            frmMdiBase mdi = m_Mdi = ControllerBootTests.Boot(ProgramStart.NewFolder(), controller, level, dialogs);
+            frmMdiBase mdi = m_Mdi = Start(ProgramStart.NewFolder(), controller.Switches(level));
             if (!(Child(mdi) is frmM5583_Operation))
             {
                 Click(Child(mdi), "btnOperation");

@@ -2,22 +2,13 @@ using System.IO;
 using System.Linq;
 using PrinterCalibration;
 using Xunit;
+using static PrinterCalibration.Tests.Screens;
 
 namespace PrinterCalibration.Tests
 {
     [Collection("Program")]
     public class ControllerBootTests
     {
-        internal static frmMdiBase Boot(string folder, ControllerRun controller, string level, Dialogs dialogs, string mode = "0")
-        {
-            ProgramStart.RunIn(folder, controller.Switches(level, mode));
-            ProgramStart.ExitCodes.Clear();
-            frmMdiBase mdi = new frmMdiBase();
-            mdi.Show();
-            Dialogs.Pump(300);
-            return mdi;
-        }
-
         private static string CalibSt(string root, ControllerRun controller)
         {
             return Path.Combine(root, "CBDATA", "Correct", "CalibSt" + controller.Serial + ".dat");
@@ -30,7 +21,7 @@ namespace PrinterCalibration.Tests
             using (Dialogs dialogs = new Dialogs())
             {
                 string folder = ProgramStart.NewFolder();
-                frmMdiBase mdi = Boot(folder, controller, "1", dialogs);
+                frmMdiBase mdi = Start(folder, controller.Switches("1"));
 
                 Assert.True(dialogs.Showed("Starting"));
                 Assert.True(File.Exists(Path.Combine(folder, "CommonData", "CBDATA", "CBMSetting.ini")));
@@ -53,13 +44,13 @@ namespace PrinterCalibration.Tests
             using (Dialogs dialogs = new Dialogs())
             {
                 string folder = ProgramStart.NewFolder();
-                Boot(folder, controller, "2", dialogs).ExitProcess(0);
+                Start(folder, controller.Switches("2")).ExitProcess(0);
 
                 string sent = CalibSt(controller.PrinterFolder, controller);
                 File.WriteAllText(sent, File.ReadAllText(sent).Replace("000001,41725,1,0,", "000001,41725,1,3,"));
                 string template = Path.Combine(controller.PrinterFolder, "CalibSt" + controller.Serial + ".dat");
                 File.WriteAllText(template, File.ReadAllText(template).Replace("2.00,", "2.01,"));
-                Boot(folder, controller, "2", dialogs).ExitProcess(0);
+                Start(folder, controller.Switches("2")).ExitProcess(0);
 
                 CCalibStatusDat calibSt = new CCalibStatusDat(0, string.Empty, sent);
                 calibSt.ReadCalibStatusDat();
@@ -77,14 +68,14 @@ namespace PrinterCalibration.Tests
             using (Dialogs dialogs = new Dialogs())
             {
                 string folder = ProgramStart.NewFolder();
-                Boot(folder, controller, "2", dialogs).ExitProcess(0);
+                Start(folder, controller.Switches("2")).ExitProcess(0);
 
                 // A row cut short in the printer's copy of CalibSt, and an empty CLB.
                 string sent = CalibSt(controller.PrinterFolder, controller);
                 File.WriteAllLines(sent, File.ReadAllLines(sent).Select((line, i) => i == 1 ? line.Substring(0, line.LastIndexOf(',')) : line));
                 string clb = Path.Combine(controller.PrinterFolder, "CBDATA", "Correct", "CLB" + controller.Serial + ".dat");
                 File.WriteAllText(clb, "[IDENTIFIER]\n");
-                Boot(folder, controller, "2", dialogs).ExitProcess(0);
+                Start(folder, controller.Switches("2")).ExitProcess(0);
 
                 Assert.True(dialogs.Showed("No.2520-0003"), string.Join("\n", dialogs.Shown));
                 CCalibStatusDat calibSt = new CCalibStatusDat(0, string.Empty, sent);
@@ -99,7 +90,7 @@ namespace PrinterCalibration.Tests
             using (ControllerRun controller = new ControllerRun())
             using (Dialogs dialogs = new Dialogs())
             {
-                Boot(ProgramStart.NewFolder(), controller, "0", dialogs);
+                Start(ProgramStart.NewFolder(), controller.Switches("0"));
                 controller.Type("offline");
                 for (int i = 0; i < 100 && ProgramStart.ExitCodes.Count == 0; i++)
                 {

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Xml;
 using PrinterCalibration;
 using Xunit;
+using static PrinterCalibration.Tests.Screens;
 
 namespace PrinterCalibration.Tests
 {
@@ -15,17 +16,6 @@ namespace PrinterCalibration.Tests
     [Collection("Program")]
     public class EZiSTests
     {
-        private static frmBase Child(frmMdiBase mdi)
-        {
-            return ProgramStart.Field<frmBase>(mdi, "m_frmChild");
-        }
-
-        private static void Click(Control screen, string button)
-        {
-            ProgramStart.Field<Button>(screen, button).PerformClick();
-            Dialogs.Pump(100);
-        }
-
         private static void PumpUntil(Func<bool> done)
         {
             for (int i = 0; i < 300 && !done(); i++)
@@ -90,7 +80,7 @@ namespace PrinterCalibration.Tests
             using (Dialogs dialogs = new Dialogs(DialogResult.Yes))
             {
                 string folder = ProgramStart.NewFolder();
-                frmMdiBase mdi = ControllerBootTests.Boot(folder, controller, "2", dialogs);
+                frmMdiBase mdi = Start(folder, controller.Switches("2"));
                 DateTime start = DateTime.Now.AddSeconds(-1);
                 Click(Child(mdi), "btnOperation");
                 Click(Child(mdi), "btnPrintLeft");
@@ -118,7 +108,7 @@ namespace PrinterCalibration.Tests
                 string folder = ProgramStart.NewFolder();
                 Directory.CreateDirectory(Ezis(folder, "Download"));
                 Deliver(folder, "CalibrationHistoryAB12345.xml");
-                frmMdiBase mdi = ControllerBootTests.Boot(folder, controller, "2", dialogs);
+                frmMdiBase mdi = Start(folder, controller.Switches("2"));
                 Click(Child(mdi), "btnHistory");
                 frmBase history = Child(mdi);
                 Dialogs.Pump(800);

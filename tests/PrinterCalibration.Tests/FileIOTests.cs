@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using PrinterCalibration;
 using Xunit;
+using static PrinterCalibration.Tests.Screens;
 
 namespace PrinterCalibration.Tests
 {
@@ -10,20 +11,6 @@ namespace PrinterCalibration.Tests
     [Collection("Program")]
     public class FileIOTests
     {
-        private static frmMdiBase Start(string folder, params string[] args)
-        {
-            ProgramStart.RunIn(folder, args);
-            frmMdiBase mdi = new frmMdiBase();
-            mdi.Show();
-            Dialogs.Pump(300);
-            return mdi;
-        }
-
-        private static frmBase Child(frmMdiBase mdi)
-        {
-            return ProgramStart.Field<frmBase>(mdi, "m_frmChild");
-        }
-
         private static frmBase Open(frmMdiBase mdi, string menuButton)
         {
             ProgramStart.Field<Button>(Child(mdi), menuButton).PerformClick();

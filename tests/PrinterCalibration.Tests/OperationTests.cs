@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using PrinterCalibration;
 using Xunit;
+using static PrinterCalibration.Tests.Screens;
 
 namespace PrinterCalibration.Tests
 {
@@ -22,12 +23,12 @@ namespace PrinterCalibration.Tests
         private static frmM5583_Operation Open(ControllerRun controller, string level, Dialogs dialogs, string overlay, params string[] rows)
         {
             string folder = ProgramStart.NewFolder();
-            s_Mdi = ControllerBootTests.Boot(folder, controller, "2", dialogs);
+            s_Mdi = Start(folder, controller.Switches("2"));
             if (level != "2")
             {
                 // Translator levels receive nothing: the data set comes from a serviceman boot first.
                 s_Mdi.ExitProcess(0);
-                s_Mdi = ControllerBootTests.Boot(folder, controller, level, dialogs);
+                s_Mdi = Start(folder, controller.Switches(level));
             }
             File.WriteAllText(Data(@"Correct/CalibStAB12345.dat"), "2.00,25134,41601,40849,41596,41597,41598\n" + string.Join("\n", rows) + "\n");
             if (overlay != null)
@@ -48,12 +49,6 @@ namespace PrinterCalibration.Tests
         private static string Data(string relative)
         {
             return Path.Combine(Directory.GetCurrentDirectory(), "CommonData", "CBDATA", relative);
-        }
-
-        private static void Click(Control screen, string button)
-        {
-            ProgramStart.Field<Button>(screen, button).PerformClick();
-            Dialogs.Pump(100);
         }
 
         private static void Select(frmM5583_Operation op, int row)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Windows.Forms;
 using HarmonyLib;
 using Microsoft.Win32;
 using PrinterCalibration;
@@ -128,6 +129,34 @@ namespace PrinterCalibration.Tests
         public static T Field<T>(object target, string field)
         {
             return (T)AccessTools.Field(target.GetType(), field).GetValue(target);
+        }
+    }
+
+    /// <summary>The program's main window and its screens, as a user reaches them.</summary>
+    internal static class Screens
+    {
+        /// <summary>Starts the program for these switches in folder and shows its main window.</summary>
+        public static frmMdiBase Start(string folder, params string[] args)
+        {
+            ProgramStart.RunIn(folder, args);
+            ProgramStart.ExitCodes.Clear();
+            frmMdiBase mdi = new frmMdiBase();
+            mdi.Show();
+            Dialogs.Pump(300);
+            return mdi;
+        }
+
+        /// <summary>The screen the main window shows.</summary>
+        public static frmBase Child(frmMdiBase mdi)
+        {
+            return ProgramStart.Field<frmBase>(mdi, "m_frmChild");
+        }
+
+        /// <summary>Presses a button of a screen, as a click does.</summary>
+        public static void Click(Control screen, string button)
+        {
+            ProgramStart.Field<Button>(screen, button).PerformClick();
+            Dialogs.Pump(100);
         }
     }
 }

@@ -5,37 +5,17 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using PrinterCalibration;
 using Xunit;
+using static PrinterCalibration.Tests.Screens;
 
 namespace PrinterCalibration.Tests
 {
     [Collection("Program")]
     public class StandAloneTests
     {
-        private static frmMdiBase Start(params string[] args)
-        {
-            ProgramStart.Run(args);
-            ProgramStart.ExitCodes.Clear();
-            frmMdiBase mdi = new frmMdiBase();
-            mdi.Show();
-            Dialogs.Pump(200);
-            return mdi;
-        }
-
-        internal static frmBase Child(frmMdiBase mdi)
-        {
-            return ProgramStart.Field<frmBase>(mdi, "m_frmChild");
-        }
-
-        internal static void Click(Control screen, string button)
-        {
-            ProgramStart.Field<Button>(screen, button).PerformClick();
-            Dialogs.Pump(100);
-        }
-
         [Fact]
         public void MenuOpensEveryScreenAndReturnComesBack()
         {
-            frmMdiBase mdi = Start("/M=0");
+            frmMdiBase mdi = Start(ProgramStart.NewFolder(), "/M=0");
             using (Dialogs dialogs = new Dialogs())
             {
                 Assert.IsType<frmM5582_Menu>(Child(mdi));
@@ -63,7 +43,7 @@ namespace PrinterCalibration.Tests
         [Fact]
         public void LanguageChosenIsUsedNextAndKeptAfterExit()
         {
-            frmMdiBase mdi = Start("/M=0");
+            frmMdiBase mdi = Start(ProgramStart.NewFolder(), "/M=0");
             Click(Child(mdi), "btnSelectLang");
             ComboBox languages = ProgramStart.Field<ComboBox>(Child(mdi), "cmbLanguages");
             languages.SelectedIndex = languages.Items.IndexOf("JAPANESE");
