@@ -2,8 +2,8 @@
 // calibration module (PrinterCalibration.exe) and serves its requests over IPC. Not the original
 // controller: written from the module's own calls (CCBMIpc, CCommunication, CInformation,
 // frmMdiBase, CPathManager). It does the real work on real files: it writes the calib-info INI,
-// starts the module, packs and unpacks the printer's calibration data set with jlha (the LHA
-// archiver the module's unlha32 stand-in runs too), copies single files in and out, answers print,
+// starts the module, packs and unpacks the printer's calibration data set with jlha and lhasa (the
+// LHA archivers the module's unlha32 stand-in runs too), copies single files in and out, answers print,
 // create, reflect and revert requests and keeps the record of applied charts in the data set.
 //
 // Folders, all beside Controller.exe (run/):
@@ -401,10 +401,10 @@ While it runs, a line on its input: ""offline"" sends OffLine (0xD000) to the mo
             return true;
         }
 
-        /// <summary>Runs jlha in workDir; false when it reports an error.</summary>
-        private static bool Jlha(string workDir, IEnumerable<string> args)
+        /// <summary>Runs the archiver (jlha packs, lhasa unpacks) in workDir; false when it reports an error.</summary>
+        private static bool Lha(string archiver, string workDir, IEnumerable<string> args)
         {
-            ProcessStartInfo psi = new ProcessStartInfo("jlha", string.Join(" ", args.Select(Arg)))
+            ProcessStartInfo psi = new ProcessStartInfo(archiver, string.Join(" ", args.Select(Arg)))
             {
                 WorkingDirectory = workDir,
                 UseShellExecute = false,
@@ -417,7 +417,7 @@ While it runs, a line on its input: ""offline"" sends OffLine (0xD000) to the mo
                 p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 string e = err.Result.Trim();
-                if (e != "") Log("   jlha: " + e);
+                if (e != "") Log("   " + archiver + ": " + e);
                 return p.ExitCode == 0 && e.IndexOf("rror", StringComparison.Ordinal) < 0 && e.IndexOf("xception", StringComparison.Ordinal) < 0;
             }
         }
@@ -428,7 +428,7 @@ While it runs, a line on its input: ""offline"" sends OffLine (0xD000) to the mo
             if (File.Exists(archive)) File.Delete(archive);
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(archive)));
             List<string> entries = Directory.GetFileSystemEntries(dataDir).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToList();
-            bool ok = entries.Count > 0 && Jlha(dataDir, new[] { "c", Path.GetFullPath(archive) }.Concat(entries)) && File.Exists(archive);
+            bool ok = entries.Count > 0 && Lha("jlha", dataDir, new[] { "c", Path.GetFullPath(archive) }.Concat(entries)) && File.Exists(archive);
             Log("   packed " + Directory.GetFiles(dataDir, "*", SearchOption.AllDirectories).Length + " files into " + archive + (ok ? "" : ": failed"));
             return ok;
         }
@@ -444,7 +444,7 @@ While it runs, a line on its input: ""offline"" sends OffLine (0xD000) to the mo
             if (Directory.Exists(tmp)) Directory.Delete(tmp, true);
             Directory.CreateDirectory(tmp);
             int count = 0;
-            if (Jlha(tmp, new[] { "x", Path.GetFullPath(archive) }))
+            if (Lha("lhasa", tmp, new[] { "xqf", Path.GetFullPath(archive) }))
             {
                 count = Directory.GetFiles(tmp, "*", SearchOption.AllDirectories).Length;
                 if (count > 0) CopyTree(tmp, dataDir, false);

@@ -2,8 +2,9 @@
  * Stand-in for the LHA archiver DLL unlha32.dll used by CUNLHA.cs
  * (UnlhaGetVersion, UnlhaGetRunning, UnlhaCheckArchive, Unlha,
  * UnlhaSetCursorMode), so that PrinterCalibration runs under Mono on Linux;
- * it is not the original.  The archives are made and unpacked by Debian's
- * jlha (package jlha-utils), run as a child process.
+ * it is not the original.  The archives are made by Debian's jlha (package
+ * jlha-utils) and unpacked by lhasa (package lhasa), which restores the
+ * files' times and checks their CRCs; both run as child processes.
  *
  * Unlha understands the two command lines CUNLHA builds:
  *   a -d1 -n1 -gm ARCHIVE DIR\         pack everything under DIR, folders
@@ -12,13 +13,12 @@
  *                                      it if missing and overwriting files
  * Names holding blanks come in double quotes, and '\' is read as '/'.  The
  * switches only say so (-d1: folders too; -y, -c1: overwrite without asking;
- * -n1, -gm: show no progress or messages), so jlha always gets "aq" or
- * "xqf"; other switches or forms are refused.  Mono passes the strings as
- * UTF-8 char *.  Unlha returns when jlha has finished: 0 on success, else
- * non-zero (values of this stand-in's own).  jlha exits with 0 even when it
- * fails, so a run also fails when jlha writes to stderr, and a packed
- * archive must then exist and start with an LHA header.  jlha does not
- * check the CRCs of what it unpacks.
+ * -n1, -gm: show no progress or messages), so jlha always gets "aq" and
+ * lhasa "xqf"; other switches or forms are refused.  Mono passes the strings
+ * as UTF-8 char *.  Unlha returns when the archiver has finished: 0 on
+ * success, else non-zero (values of this stand-in's own).  jlha exits with 0
+ * even when it fails, so a run also fails when the archiver writes to
+ * stderr, and a packed archive must then exist and start with an LHA header.
  */
 #define _GNU_SOURCE
 #include <dirent.h>
@@ -34,6 +34,7 @@
 #include <unistd.h>
 
 #define JLHA "/usr/bin/jlha"
+#define LHASA "/usr/bin/lhasa"
 #define MAX_ARGS 16
 
 enum { ERR_COMMAND = 0x8001, ERR_NOT_ARCHIVE, ERR_FOLDER, ERR_RUN };
@@ -93,8 +94,8 @@ static int make_folder(char *path)
 	}
 }
 
-/* Runs jlha with argv in the folder dir; 0 when it exits with 0 and writes nothing to stderr. */
-static int run(const char *dir, char *const argv[])
+/* Runs prog with argv in the folder dir; 0 when it exits with 0 and writes nothing to stderr. */
+static int run(const char *prog, const char *dir, char *const argv[])
 {
 	int err[2], status;
 	size_t said = 0;
@@ -112,7 +113,7 @@ static int run(const char *dir, char *const argv[])
 		sigemptyset(&none);
 		sigprocmask(SIG_SETMASK, &none, NULL);
 		if (null >= 0 && chdir(dir) == 0 && dup2(null, 0) == 0 && dup2(null, 1) == 1 && dup2(err[1], 2) == 2)
-			execv(JLHA, argv);
+			execv(prog, argv);
 		_exit(127);
 	}
 	close(err[1]);
@@ -120,7 +121,7 @@ static int run(const char *dir, char *const argv[])
 		close(err[0]);
 		return ERR_RUN;
 	}
-	/* jlha's messages are passed on to stderr */
+	/* the archiver's messages are passed on to stderr */
 	while ((n = read(err[0], buf, sizeof buf)) != 0) {
 		if (n < 0) {
 			if (errno == EINTR)
@@ -161,7 +162,7 @@ static int pack(const char *archive, const char *dir)
 		ret = ERR_RUN;
 	else if (argc == 3)
 		ret = ERR_FOLDER;	/* nothing to pack */
-	else if ((ret = run(dir, argv)) == 0 && !is_archive(archive))
+	else if ((ret = run(JLHA, dir, argv)) == 0 && !is_archive(archive))
 		ret = ERR_RUN;
 	free(argv);
 	for (i = 0; i < n; i++)
@@ -175,7 +176,7 @@ unsigned short UnlhaGetVersion(void)
 	return 100;	/* 1.00 */
 }
 
-/* Unlha returns only when jlha has finished, so no call is ever running. */
+/* Unlha returns only when the archiver has finished, so no call is ever running. */
 int UnlhaGetRunning(void)
 {
 	return 0;
@@ -202,7 +203,7 @@ int Unlha(int hwnd, const char *szCmdLine, char *szOutput, int dwSize)
 	static const char *const switches[] = { "-d1", "-n1", "-gm", "-y", "-c1" };
 	char line[3 * PATH_MAX], *args[MAX_ARGS], *p = line;
 	char archive[PATH_MAX], dir[PATH_MAX];
-	char *xargv[] = { "jlha", "xqf", archive, NULL };
+	char *xargv[] = { "lhasa", "xqf", archive, NULL };
 	int argc = 0, names = 0, i, j, len;
 
 	(void)hwnd;
@@ -266,5 +267,5 @@ int Unlha(int hwnd, const char *szCmdLine, char *szOutput, int dwSize)
 		return ERR_NOT_ARCHIVE;
 	if (!make_folder(dir))
 		return ERR_FOLDER;
-	return run(dir, xargv);
+	return run(LHASA, dir, xargv);
 }
