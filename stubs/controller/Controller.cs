@@ -37,7 +37,7 @@ PrinterCalibration.exe (beside it) and serves its IPC requests until it exits, t
 its exit code. Options, /KEY=value:
   /M=0           boot mode passed to the module (0, 1, 2, 10, 100)
   /LV=0          access level: 0 operator, 1 owner, 2 serviceman, 3 factory, 4 developer,
-                 5-9 translator
+                 5-9 translator (a data set made at 3, 4, 8 or 9 has no CLB yet)
   /PR=PRN1       printer name            /PRS=name   short printer name (optional)
   /SN=AB12345    printer serial: names the data set run/Printer/<SN>/ and the IPC names
   /REMOTE=0      remote calibration: 0 off, 1 on, 2 on-site       /VERIFY=1  verification 0/1
@@ -204,10 +204,18 @@ While it runs, a line on its input: ""offline"" sends OffLine (0xD000) to the mo
                 CopyTree(shipped, dataDir, true);
                 // The module copies CalibSt from the template at its first boot and sends it back.
                 File.Delete(Path.Combine(dataDir, "Correct", "CalibSt" + serial + ".dat"));
-                Ini clb = new Ini(ClbPath);
-                clb.Set("IDENTIFIER", "PRT", O("PR"));
-                clb.Set("IDENTIFIER", "SN", serial);
-                clb.Save();
+                if (new[] { "3", "4", "8", "9" }.Contains(O("LV")))
+                {
+                    // A printer still at the factory has no CLB yet: the module makes it from the template.
+                    File.Delete(ClbPath);
+                }
+                else
+                {
+                    Ini clb = new Ini(ClbPath);
+                    clb.Set("IDENTIFIER", "PRT", O("PR"));
+                    clb.Set("IDENTIFIER", "SN", serial);
+                    clb.Save();
+                }
                 Log("data set made from " + shipped);
             }
             if (O("FUNCBTN") != "")
