@@ -83,6 +83,17 @@ namespace PrinterCalibration.Tests
         {
         }
 
+        /// <summary>Patches the factory wait out of the program, once.</summary>
+        internal static void NoFactoryWait()
+        {
+            if (!s_NoFactoryWait)
+            {
+                new Harmony("PrinterCalibration.Tests.Colorimetry").Patch(AccessTools.Method(typeof(CChildFormControl), "GetColorimetryChild"),
+                    transpiler: new HarmonyMethod(typeof(ColorimetryTests), nameof(NoWait)));
+                s_NoFactoryWait = true;
+            }
+        }
+
         /// <summary>
         /// Boots with the controller, CalibSt rows "colorimeter,status" for calibrations 1 and 2,
         /// and shows Operation (the first screen at factory levels).
@@ -256,12 +267,7 @@ namespace PrinterCalibration.Tests
         [Fact]
         public void FactoryEyeOneIOScansEveryStripRescansAFailedOneAndOKsByItself()
         {
-            if (!s_NoFactoryWait)
-            {
-                new Harmony("PrinterCalibration.Tests.Colorimetry").Patch(AccessTools.Method(typeof(CChildFormControl), "GetColorimetryChild"),
-                    transpiler: new HarmonyMethod(typeof(ColorimetryTests), nameof(NoWait)));
-                s_NoFactoryWait = true;
-            }
+            NoFactoryWait();
             Environment.SetEnvironmentVariable("COLORIMETER_ERROR_STRIP", "2");
             using (ControllerRun controller = new ControllerRun())
             using (Dialogs dialogs = new Dialogs(DialogResult.Yes))

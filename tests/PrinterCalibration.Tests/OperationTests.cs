@@ -56,7 +56,7 @@ namespace PrinterCalibration.Tests
             Dialogs.Pump(100);
         }
 
-        private static void Select(frmM5583_Operation op, int row)
+        internal static void Select(frmM5583_Operation op, int row)
         {
             ListView list = ProgramStart.Field<ListView>(op, "lstvData");
             list.Items[row].Focused = true;
@@ -98,7 +98,7 @@ namespace PrinterCalibration.Tests
         }
 
         /// <summary>Writes a Lab file: the Standard.lab values with L shifted.</summary>
-        private static void WriteShifted(string standard, string measurement, double shiftL)
+        internal static void WriteShifted(string standard, string measurement, double shiftL)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(measurement));
             File.WriteAllLines(measurement, File.ReadAllLines(standard).Where(l => l.Trim() != "").Select(l =>
