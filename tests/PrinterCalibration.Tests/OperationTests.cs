@@ -51,7 +51,7 @@ namespace PrinterCalibration.Tests
             return Path.Combine(Directory.GetCurrentDirectory(), "CommonData", "CBDATA", relative);
         }
 
-        private static void Select(frmM5583_Operation op, int row)
+        internal static void Select(frmM5583_Operation op, int row)
         {
             ListView list = ProgramStart.Field<ListView>(op, "lstvData");
             list.Items[row].Focused = true;
@@ -93,7 +93,7 @@ namespace PrinterCalibration.Tests
         }
 
         /// <summary>Writes a Lab file: the Standard.lab values with L shifted.</summary>
-        private static void WriteShifted(string standard, string measurement, double shiftL)
+        internal static void WriteShifted(string standard, string measurement, double shiftL)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(measurement));
             File.WriteAllLines(measurement, File.ReadAllLines(standard).Where(l => l.Trim() != "").Select(l =>
