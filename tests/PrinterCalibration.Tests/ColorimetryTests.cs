@@ -125,14 +125,6 @@ namespace PrinterCalibration.Tests
             return Child(mdi);
         }
 
-        private static void Until(Func<bool> done)
-        {
-            for (int i = 0; i < 1000 && !done(); i++)
-            {
-                Dialogs.Pump(20);
-            }
-            Assert.True(done());
-        }
 
         private static bool OKEnabled(frmBase screen)
         {
@@ -176,14 +168,14 @@ namespace PrinterCalibration.Tests
                 Assert.IsType<frmM5584_Colorimetry_EyeOne>(screen);
                 Assert.True(dialogs.Showed("No.2446") && dialogs.Showed("No.2443"));
 
-                Until(() => OKEnabled(screen));
+                Assert.True(Dialogs.PumpUntil(() => OKEnabled(screen)));
                 Assert.Equal(3, ProgramStart.Call(screen, "GetNextLineNo", 3));
                 ProgramStart.Field<RadioButton[]>(screen, "m_radBtnPatchLineNo")[1].Checked = true;
-                Until(() => !OKEnabled(screen));
+                Assert.True(Dialogs.PumpUntil(() => !OKEnabled(screen)));
                 Assert.Equal(new[] { "Fill", "Fill", "Failure", "Fill" }, new[] { 6, 7, 8, 9 }.Select(i => Patch(screen, i)));
                 Assert.Equal(1, ProgramStart.Call(screen, "GetNextLineNo", 3));
                 Assert.Equal(1, ProgramStart.Call(screen, "GetNextLineNo", 0));
-                Until(() => OKEnabled(screen));
+                Assert.True(Dialogs.PumpUntil(() => OKEnabled(screen)));
                 Click(screen, "btnOK");
 
                 Assert.IsType<frmM5583_Operation>(Child(mdi));
@@ -207,7 +199,7 @@ namespace PrinterCalibration.Tests
 
                 frmBase screen = Measure(mdi, 1, "btnColorimetryRight");
                 Assert.True(dialogs.Showed("No.2447") && dialogs.Showed("No.2515"));
-                Until(() => OKEnabled(screen));
+                Assert.True(Dialogs.PumpUntil(() => OKEnabled(screen)));
                 Click(screen, "btnOK");
 
                 Assert.Equal(LabLines(Strips()), Sent(controller, "Verify", "EyeOneUV", 2));
@@ -225,7 +217,7 @@ namespace PrinterCalibration.Tests
                 frmMdiBase mdi = Operation(controller, "1", dialogs, "3,6");
                 frmBase screen = Measure(mdi, 0, "btnColorimetryRight");
                 Assert.True(dialogs.Showed("No.2524"));
-                Until(() => OKEnabled(screen));
+                Assert.True(Dialogs.PumpUntil(() => OKEnabled(screen)));
                 Click(screen, "btnOK");
 
                 Assert.Equal(LabLines(Strips(), true), Sent(controller, "Verify", "i1Pro3", 1));
@@ -253,7 +245,7 @@ namespace PrinterCalibration.Tests
                 frmBase screen = Measure(mdi, 0, "btnColorimetryLeft");
                 Assert.IsType<frmM5584_Colorimetry_DTP20>(screen);
                 Assert.True(dialogs.Showed("No.2508"));
-                Until(() => OKEnabled(screen));
+                Assert.True(Dialogs.PumpUntil(() => OKEnabled(screen)));
                 Click(screen, "btnOK");
 
                 Assert.Equal(LabLines(Strips()), Sent(controller, "Correct", "DTP20", 1));
@@ -279,7 +271,7 @@ namespace PrinterCalibration.Tests
                     watch.Tick += (sender, e) => io = Child(mdi) as frmM5584_Colorimetry_EyeOneIO ?? io;
                     watch.Start();
                     Measure(mdi, 0, "btnColorimetryLeft");
-                    Until(() => Child(mdi) is frmM5583_Operation);
+                    Assert.True(Dialogs.PumpUntil(() => Child(mdi) is frmM5583_Operation));
                 }
 
                 // Each line's button sits beside its patch row.
@@ -311,7 +303,7 @@ namespace PrinterCalibration.Tests
                 input.Start();
                 frmMdiBase mdi = Operation(controller, "1", dialogs, "1,2");
                 frmBase screen = Measure(mdi, 0, "btnColorimetryLeft");
-                Until(() => OKEnabled(screen));
+                Assert.True(Dialogs.PumpUntil(() => OKEnabled(screen)));
                 Click(screen, "btnOK");
 
                 CIni appInfo = new CIni();
@@ -334,7 +326,7 @@ namespace PrinterCalibration.Tests
                 Environment.SetEnvironmentVariable("COLORIMETER_DISCONNECTED", null);
 
                 frmBase screen = Measure(mdi, 0, "btnColorimetryLeft");
-                Until(() => OKEnabled(screen));
+                Assert.True(Dialogs.PumpUntil(() => OKEnabled(screen)));
                 Click(screen, "btnReturn");
                 Assert.Same(screen, Child(mdi));
                 Click(screen, "btnReturn");
@@ -344,9 +336,9 @@ namespace PrinterCalibration.Tests
 
                 // The DTP20 reports it went off line (its notify code 2) while measuring.
                 screen = Measure(mdi, 1, "btnColorimetryLeft");
-                Until(() => Patch(screen, 0) == "Fill");
+                Assert.True(Dialogs.PumpUntil(() => Patch(screen, 0) == "Fill"));
                 ProgramStart.Call(screen, "Notify", 2, 0);
-                Until(() => Child(mdi) is frmM5583_Operation);
+                Assert.True(Dialogs.PumpUntil(() => Child(mdi) is frmM5583_Operation));
                 Assert.True(dialogs.Showed("No.2448"));
                 foreach (string[] lab in new[] { new[] { "EyeOne", "000001" }, new[] { "DTP20", "000002" } })
                 {

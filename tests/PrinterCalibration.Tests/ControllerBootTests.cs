@@ -92,10 +92,7 @@ namespace PrinterCalibration.Tests
             {
                 Start(ProgramStart.NewFolder(), controller.Switches("0"));
                 controller.Type("offline");
-                for (int i = 0; i < 100 && ProgramStart.ExitCodes.Count == 0; i++)
-                {
-                    Dialogs.Pump(50);
-                }
+                Dialogs.PumpUntil(() => ProgramStart.ExitCodes.Count > 0);
                 Assert.True(dialogs.Showed("No.2504"));
                 Assert.Equal(0xD000, ProgramStart.ExitCodes[0]);
             }

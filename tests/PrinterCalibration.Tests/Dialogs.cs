@@ -74,6 +74,17 @@ namespace PrinterCalibration.Tests
             }
         }
 
+        /// <summary>Runs the message loop until done holds, for 20 s at the most; returns done.</summary>
+        public static bool PumpUntil(Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while (!done() && DateTime.Now < end)
+            {
+                Pump(20);
+            }
+            return done();
+        }
+
         public void Dispose()
         {
             m_Timer.Stop();

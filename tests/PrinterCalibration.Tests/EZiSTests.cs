@@ -16,13 +16,6 @@ namespace PrinterCalibration.Tests
     [Collection("Program")]
     public class EZiSTests
     {
-        private static void PumpUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 300 && !done(); i++)
-            {
-                Dialogs.Pump(50);
-            }
-        }
 
         private static string Ezis(string folder, string sub, string name = "")
         {
@@ -85,7 +78,7 @@ namespace PrinterCalibration.Tests
                 Click(Child(mdi), "btnOperation");
                 Click(Child(mdi), "btnPrintLeft");
                 string xml = Ezis(folder, "Upload", "RegChartPrintInfoAB1234500001.xml");
-                PumpUntil(() => File.Exists(xml));
+                Dialogs.PumpUntil(() => File.Exists(xml));
 
                 Assert.True(Valid(xml));
                 Assert.Equal("000001", Attribute(xml, "calib_index"));
@@ -125,9 +118,9 @@ namespace PrinterCalibration.Tests
                 // Delivered while the screen is open: read, created from and applied to index 1.
                 Deliver(folder, "MeasurementAB1234500002.lab");
                 Deliver(folder, "DownloadCorrectionDataAB1234500002.xml");
-                PumpUntil(() => ProgramStart.Field<Button>(history, "btnRead").Enabled);
+                Dialogs.PumpUntil(() => ProgramStart.Field<Button>(history, "btnRead").Enabled);
                 Click(history, "btnRead");
-                PumpUntil(() => controller.Logged("applied chart AB1234500002"));
+                Dialogs.PumpUntil(() => controller.Logged("applied chart AB1234500002"));
                 Assert.True(controller.Logged("CreateCorrectValue  /CI=1 | /N=EyeOne | /CNO=AB1234500002"));
                 Assert.True(Valid(Ezis(folder, "Upload", "RegApplyCorrectionDataAB1234500002.xml")));
                 Assert.Empty(Directory.GetFiles(Ezis(folder, "Download"), "*AB1234500002.*"));
@@ -136,12 +129,12 @@ namespace PrinterCalibration.Tests
                 // A second delivery applied makes the first one revertable.
                 Deliver(folder, "MeasurementAB1234500002.lab", "AB1234500001");
                 Deliver(folder, "DownloadCorrectionDataAB1234500002.xml", "AB1234500001");
-                PumpUntil(() => ProgramStart.Field<Button>(history, "btnRead").Enabled);
+                Dialogs.PumpUntil(() => ProgramStart.Field<Button>(history, "btnRead").Enabled);
                 Click(history, "btnRead");
-                PumpUntil(() => ProgramStart.Field<Button>(history, "btnRevert").Enabled);
+                Dialogs.PumpUntil(() => ProgramStart.Field<Button>(history, "btnRevert").Enabled);
                 File.Delete(Ezis(folder, "Upload", "RegApplyCorrectionDataAB1234500002.xml"));
                 Click(history, "btnRevert");
-                PumpUntil(() => File.Exists(Ezis(folder, "Upload", "RegApplyCorrectionDataAB1234500002.xml")));
+                Dialogs.PumpUntil(() => File.Exists(Ezis(folder, "Upload", "RegApplyCorrectionDataAB1234500002.xml")));
                 Assert.True(controller.Logged("Res_RevertCorrectValue  0 | AB1234500002"));
                 Assert.True(dialogs.Showed("No.2517"));
                 mdi.ExitProcess(0);
@@ -206,10 +199,10 @@ namespace PrinterCalibration.Tests
             {
                 frmMdiBase mdi = new frmMdiBase();
                 mdi.Show();
-                PumpUntil(() => ProgramStart.Field<Button>(Child(mdi), "btnOK").Enabled);
+                Dialogs.PumpUntil(() => ProgramStart.Field<Button>(Child(mdi), "btnOK").Enabled);
                 Assert.IsAssignableFrom<frmColorimetryChild>(Child(mdi));
                 Click(Child(mdi), "btnOK");
-                PumpUntil(() => ProgramStart.ExitCodes.Count > 0);
+                Dialogs.PumpUntil(() => ProgramStart.ExitCodes.Count > 0);
                 Assert.True(dialogs.Showed("No.2516"));
             }
             Environment.SetEnvironmentVariable("COLORIMETER_INTERVAL_MS", null);

@@ -39,10 +39,7 @@ namespace PrinterCalibration.Tests
         /// <summary>The Operation screen shown, with its first row chosen.</summary>
         private static frmM5583_Operation Operation(frmMdiBase mdi)
         {
-            for (int i = 0; i < 200 && !(Child(mdi) is frmM5583_Operation); i++)
-            {
-                Dialogs.Pump(50);
-            }
+            Dialogs.PumpUntil(() => Child(mdi) is frmM5583_Operation);
             frmM5583_Operation op = Assert.IsType<frmM5583_Operation>(Child(mdi));
             OperationTests.Select(op, 0);
             return op;

@@ -341,18 +341,12 @@ namespace PrinterCalibration.Tests
                 }))
                 using (When<frmColorimetryChild>(colorimetry =>
                 {
-                    for (int i = 0; i < 200 && !ProgramStart.Field<Button>(colorimetry, "btnOK").Enabled; i++)
-                    {
-                        Dialogs.Pump(50);
-                    }
+                    Dialogs.PumpUntil(() => ProgramStart.Field<Button>(colorimetry, "btnOK").Enabled);
                     Click(colorimetry, "btnOK");
                 }))
                 {
                     Click(op, "btnColorimetryLeft");
-                    for (int i = 0; i < 200 && !controller.Logged("Res_Reflect"); i++)
-                    {
-                        Dialogs.Pump(50);
-                    }
+                    Dialogs.PumpUntil(() => controller.Logged("Res_Reflect"));
                 }
                 Environment.SetEnvironmentVariable("COLORIMETER_INTERVAL_MS", null);
 
