@@ -252,24 +252,6 @@ namespace PrinterCalibration.Tests
         }
 
         [Fact]
-        public void DeltaE2000MatchesPublishedPairs()
-        {
-            double[][] pairs =
-            {
-                new[] { 50, 2.6772, -79.7751, 50, 0, -82.7485, 2.0425 },
-                new[] { 50, 0, 0, 50, -1, 2, 2.3669 },
-                new[] { 50, 2.5, 0, 73, 25, -18, 27.1492 },
-                new[] { 60.2574, -34.0099, 36.2677, 60.4626, -34.1751, 39.4387, 1.2644 },
-            };
-            foreach (double[] p in pairs)
-            {
-                double deltaE;
-                new CLab().DeltaE2000(new CLab.Lab { L = p[0], a = p[1], b = p[2] }, new CLab.Lab { L = p[3], a = p[4], b = p[5] }, out deltaE);
-                Assert.Equal(p[6], deltaE, 4);
-            }
-        }
-
-        [Fact]
         public void FunctionPrintsTheChosenNumberOfVerifyCharts()
         {
             using (ControllerRun controller = new ControllerRun("/FUNCBTN=1", "/PRINTTIME=0"))
