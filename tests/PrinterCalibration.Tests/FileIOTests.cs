@@ -13,8 +13,7 @@ namespace PrinterCalibration.Tests
     {
         private static frmBase Open(frmMdiBase mdi, string menuButton)
         {
-            ProgramStart.Field<Button>(Child(mdi), menuButton).PerformClick();
-            Dialogs.Pump(100);
+            Click(Child(mdi), menuButton);
             return Child(mdi);
         }
 
@@ -22,8 +21,7 @@ namespace PrinterCalibration.Tests
         private static void Press(frmBase screen, string box, string path, string button)
         {
             ProgramStart.Field<TextBox>(screen, box).Text = path;
-            ProgramStart.Field<Button>(screen, button).PerformClick();
-            Dialogs.Pump(100);
+            Click(screen, button);
         }
 
         /// <summary>Every file under root with its content, by relative path.</summary>
