@@ -570,8 +570,10 @@ namespace PrinterCalibration
                     TopMost = true;
                     Application.DoEvents();
                     TopMost = false;
-                    // Activated last: under Mono an owned window is not kept above its owner.
+                    // Raised last: under Mono an owned window is not kept above its owner, and
+                    // Activate changes no stacking order without a window manager.
                     m_frmFFTitleBar.Activate();
+                    m_frmFFTitleBar.BringToFront();
                     timer1.Enabled = false;
                 }
             }
