@@ -65,7 +65,9 @@ namespace PrinterCalibration
 				}
 				#endregion
 
-				Application.SetCompatibleTextRenderingDefault(false);
+				// Under Mono, GDI-compatible text measuring sizes auto-sized labels a few pixels short
+				// of the text they draw (the tails of g, p, y are cut), so Mono keeps GDI+ text.
+				Application.SetCompatibleTextRenderingDefault(Type.GetType("Mono.Runtime") != null);
 				Application.Run(new frmMdiBase());
 			}
 			catch

@@ -210,7 +210,7 @@ namespace PrinterCalibration
             ID_42689_EYEONE_UV = 42689,
             /// <summary>元に戻す</summary>
             ID_42798_REVERT = 42798,
-            /// <summary>作成日時</summary>
+            /// <summary>インクカートリッジ交換日</summary>
             ID_42799_CARTRIDGE_DATE = 42799,
             /// <summary>Ｙ</summary>
             ID_42800_YELLOW = 42800,
@@ -298,9 +298,9 @@ namespace PrinterCalibration
             ERR_2444_CALIBRATION_FAILURE = 2444,
             /// <summary>管理用チャート情報更新中にエラーが発生しました。</summary>
             ERR_2445_SET_VERIFYCHART = 2445,
-            /// <summary>補正準備中にエラーが発生しました。</summary>
+            /// <summary>補正用チャートを測色する準備をしてから、OKを押してください。</summary>
             ERR_2446_PREPARATION_CORRECT = 2446,
-            /// <summary>検証準備中にエラーが発生しました。</summary>
+            /// <summary>確認用チャートを測色する準備をしてから、OKを押してください。</summary>
             ERR_2447_PREPARATION_VERIFY = 2447,
             /// <summary>測色器が認識されていません。
             /// 測色器をパソコンに接続した状態で再度操作を行ってください。</summary>
