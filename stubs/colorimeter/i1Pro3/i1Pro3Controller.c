@@ -40,22 +40,6 @@ static long long now_ms(void)
 	return (long long)ts.tv_sec * 1000 + ts.tv_nsec / 1000000;
 }
 
-static void reset_session(void)
-{
-	pthread_mutex_lock(&lock);
-	next_strip = 0;
-	press_due = 0;
-	error_done = 0;
-	pthread_mutex_unlock(&lock);
-	cm_load(DEVICE);
-}
-
-CM_EXPORT int Init(void)
-{
-	reset_session();
-	return 0;
-}
-
 CM_EXPORT void Release(void)
 {
 	pthread_mutex_lock(&lock);
@@ -63,6 +47,18 @@ CM_EXPORT void Release(void)
 	press_due = 0;
 	error_done = 0;
 	pthread_mutex_unlock(&lock);
+}
+
+static void reset_session(void)
+{
+	Release();
+	cm_load(DEVICE);
+}
+
+CM_EXPORT int Init(void)
+{
+	reset_session();
+	return 0;
 }
 
 CM_EXPORT int Calibrate(void)
