@@ -93,13 +93,20 @@ namespace PrinterCalibration
 
             Error ret = Error.OK;
             replyData = string.Empty;
+            // A call made by a handler that DoEvents runs while another call waits keeps that
+            // call's event, ID and break code, and hands them back when it returns.
+            AutoResetEvent outerEvent = this.m_Event;
+            uint outerSendMsgID = this.m_SendMsgID;
+            uint outerBreakCode = this.m_BreakCode;
             try
             {
                 // set sync mode.
                 this.m_Event = new AutoResetEvent(false);
-                // The event and the expected ID are set up before sending, so a reply arriving
-                // before the wait starts is not lost.
+                // The event, the expected ID and its break code are set up before sending, so a
+                // reply arriving before the wait starts is not lost, and a late Res_PrintEnd of an
+                // earlier print does not release this call.
                 this.m_SendMsgID = (uint)sendMsg;
+                this.m_BreakCode = this.m_SendMsgID + 1;
                 this.m_ReplyData = string.Empty;
 
                 // send controller.
@@ -158,6 +165,9 @@ namespace PrinterCalibration
                     this.m_Event.Close();
                     this.m_Event = null;
                 }
+                this.m_Event = outerEvent;
+                this.m_SendMsgID = outerSendMsgID;
+                this.m_BreakCode = outerBreakCode;
 
                 #region Log
                 log = "<IPC> SyncCommunication, Return = " + ret.ToString() + ", Reply:[" + replyData + "]";

@@ -418,8 +418,11 @@ namespace PrinterCalibration
             CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_WARN, logMsg);
             CSingleton.Log.FileOut();
 
-            // The reply is parsed even when the IPC call failed. The reply text must then still
-            // split, and its first field must parse, or ConvertToStruct throws.
+            // A call that failed or timed out has no reply to parse: it is a print failure.
+            if (ipcResult != CCBMIpc.Error.OK)
+            {
+                return CCommunication.Error.PrintFailure;
+            }
             reply = ConvertToStruct(ipcReply);
             // Busy, printing and temperature codes (1, 2, -1) are only recognised in replies whose
             // ReplyType is 0. Every other non-zero result is a print failure.

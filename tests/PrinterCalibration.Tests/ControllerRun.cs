@@ -15,6 +15,7 @@ namespace PrinterCalibration.Tests
         private readonly Process m_Process;
         private readonly List<string> m_Output = new List<string>();
         private readonly ManualResetEvent m_Serving = new ManualResetEvent(false);
+        private bool m_Stopped;
 
         public readonly string Printer = "T" + Guid.NewGuid().ToString("N").Substring(0, 7);
         public readonly string Serial = "AB12345";
@@ -83,6 +84,12 @@ namespace PrinterCalibration.Tests
 
         public void Dispose()
         {
+            // A test may stop the controller before its using block ends.
+            if (m_Stopped)
+            {
+                return;
+            }
+            m_Stopped = true;
             m_Process.StandardInput.Close();
             if (!m_Process.WaitForExit(10000))
             {

@@ -167,7 +167,7 @@ namespace PrinterCalibration.Tests
         public void PrintErrorRepliesShowTheirDialogsAndLeaveTheStatus()
         {
             using (ControllerRun controller = new ControllerRun("/PRINT=printing,1003,1004,1005,24,fail"))
-            using (Dialogs dialogs = new Dialogs(Enumerable.Repeat(new[] { DialogResult.Yes, DialogResult.OK }, 6).SelectMany(a => a).ToArray()))
+            using (Dialogs dialogs = new Dialogs(Enumerable.Repeat(new[] { DialogResult.Yes, DialogResult.OK }, 7).SelectMany(a => a).ToArray()))
             {
                 frmM5583_Operation op = Open(controller, "2", dialogs, Reversed, "000001,41725,1,0,,,", "000002,41726,1,0,,,");
                 for (int i = 0; i < 6; i++)
@@ -183,6 +183,11 @@ namespace PrinterCalibration.Tests
                 Assert.True(dialogs.Showed("No.2525"));
                 Assert.True(dialogs.Showed("No.2432"));
                 Assert.Equal("0", Row(2)[3]);
+
+                // With the controller gone the print request fails with no reply: the print error again.
+                controller.Dispose();
+                Click(op, "btnPrintLeft");
+                Assert.Equal(2, dialogs.Shown.Count(s => s.Contains("No.2432")));
                 s_Mdi.ExitProcess(0);
             }
         }
