@@ -85,17 +85,18 @@ namespace PrinterCalibration
             // Reads m_PatchNum patches from strip lineNo, skipping the first m_LeftSkipNum; with 3
             // skipped, entry 0 comes from device index 3.
             CLab.Lab[] retColorDataArray = new CLab.Lab[m_PatchNum];
-            // A failure part-way leaves the remaining entries null, and the partial array is still
-            // returned.
+            // A failed read, or a failure part-way, drops the whole strip: null is returned, as
+            // after a scan error, and the strip is measured again.
             try
             {
                 for (int index = 0; index < m_PatchNum; index++)
                 {
                     Lab color = new Lab();
                     retColorDataArray[index] = new CLab.Lab();
-                    // The DLL's return code is ignored, so a failed read leaves that patch at
-                    // zero.
-                    GetDTP20PatchData(lineNo, index + m_LeftSkipNum, ref color);
+                    if (GetDTP20PatchData(lineNo, index + m_LeftSkipNum, ref color) != 0)
+                    {
+                        return null;
+                    }
                     retColorDataArray[index].L = color.L;
                     retColorDataArray[index].a = color.a;
                     retColorDataArray[index].b = color.b;
@@ -103,6 +104,7 @@ namespace PrinterCalibration
             }
             catch
             {
+                return null;
             }
             return retColorDataArray;
         }

@@ -99,8 +99,8 @@ namespace PrinterCalibration
 
 		/// <summary>
 		/// Each patch is read into a native Lab struct and copied. ClearEyeOneData runs in finally
-		/// whether reading succeeds or throws, and any exception returns null rather than a partial
-		/// array.
+		/// whether reading succeeds or throws, and a failed read or any exception returns null
+		/// rather than a partial array.
 		/// </summary>
 		public override CLab.Lab[] GetLineData(int patchNum)
 		{
@@ -111,7 +111,11 @@ namespace PrinterCalibration
 				{
 					Lab color = new Lab();
 					colors[i] = new CLab.Lab();
-					GetEyeOnePatchData(patchNum, i, ref color);
+					// A failed read drops the whole strip, as an exception does.
+					if (GetEyeOnePatchData(patchNum, i, ref color) != 0)
+					{
+						return null;
+					}
 					colors[i].L = color.L;
 					colors[i].a = color.a;
 					colors[i].b = color.b;

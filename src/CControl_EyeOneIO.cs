@@ -156,9 +156,12 @@ namespace PrinterCalibration
             // elements must be laid out contiguously.
             CColorimeterControl.Lab[] colorDataArray = new CColorimeterControl.Lab[m_PatchNum];
             int arraySize = colorDataArray.Length;
-            // The patchNum argument, the return code and the updated size are ignored; entries the
-            // DLL does not fill stay zero.
-            I1iO_GetScanData(ref colorDataArray[0], ref arraySize);
+            // The patchNum argument and the updated size are ignored; entries the DLL does not fill
+            // stay zero. A failed read returns null, and the line is scanned again.
+            if (I1iO_GetScanData(ref colorDataArray[0], ref arraySize) != CErrorInfo.OK)
+            {
+                return null;
+            }
 
             CLab.Lab[] retColorDataArray = new CLab.Lab[m_PatchNum];
             for (int index = 0; index < retColorDataArray.Length; index++)

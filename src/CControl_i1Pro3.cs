@@ -81,6 +81,9 @@ namespace PrinterCalibration
             // ended on its own, until EndColorimetry clears it.
             if (m_ScanThread != null) return 1;
             m_notify = notify;
+            // Set before the thread starts, so an EndColorimetry that comes before the thread runs
+            // is not undone by it.
+            m_Scaning = true;
             m_ScanThread = new Thread(ScanMainThread);
             m_ScanThread.Start();
             return 0;
@@ -92,7 +95,6 @@ namespace PrinterCalibration
         /// </summary>
         private void ScanMainThread()
         {
-            m_Scaning = true;
             while (m_Scaning)
             {
 
@@ -103,6 +105,8 @@ namespace PrinterCalibration
                     if (!m_Scaning || !IsConnected()) { break; }
                     Thread.Sleep(100);
                 }
+                // EndColorimetry while waiting for the button: no scan.
+                if (!m_Scaning) { break; }
                 if (!IsConnected()) {
                     m_notify(2, ERR_DISCONNECTION);
                     break;
@@ -145,12 +149,13 @@ namespace PrinterCalibration
             // The flag is cleared before Join so the worker's loops can exit. Join blocks the
             // caller until any native call in progress returns.
             m_Scaning = false;
-            m_ColorData = null;
             if (m_ScanThread != null)
             {
                 m_ScanThread.Join();
                 m_ScanThread = null;
             }
+            // Cleared after Join, so a scan that was running when End came leaves no data behind.
+            m_ColorData = null;
         }
         /// <summary>
         /// 測色結果取得

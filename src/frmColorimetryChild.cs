@@ -359,8 +359,8 @@ namespace PrinterCalibration
 
 			try
 			{
-				// m_Event is the same object as stopEvent; the worker thread signals it through
-				// the field when its call returns.
+				// m_Event is the same object as stopEvent; the worker thread takes it from the
+				// field when it starts and signals it when its call returns.
 				using (System.Threading.AutoResetEvent stopEvent = m_Event = new System.Threading.AutoResetEvent(false))
 				{
 					//スレッドオブジェクトの取得
@@ -389,7 +389,13 @@ namespace PrinterCalibration
 						if (span.TotalMilliseconds > 30000)
 						{
 							//スレッドの終了(IFメソッドの終了)
-							m_Event.Set();
+							// Under the event's lock the field lets go of it, so a worker that
+							// returns later drops its result (SetThreadResult).
+							lock (stopEvent)
+							{
+								m_Event.Set();
+								m_Event = null;
+							}
 							//スレッド結果に非許容値
 							m_ThreadResult = Int32.MaxValue;
 							// Int32.MaxValue marks a 30 s timeout and Int32.MinValue marks an
@@ -415,7 +421,10 @@ namespace PrinterCalibration
 			}
 			finally
 			{
-				m_Event.Close();
+				if (m_Event != null)
+				{
+					m_Event.Close();
+				}
 			}
 
 			m_Event = null;
@@ -461,8 +470,8 @@ namespace PrinterCalibration
 		{
 			// The result is written before Set, so the polling loop reads it only after the worker
 			// has stored it.
-			m_ThreadResult = m_ColorimeterCtrl.Calibrate();
-			m_Event.Set();
+			System.Threading.AutoResetEvent stopEvent = m_Event;
+			SetThreadResult(stopEvent, m_ColorimeterCtrl.Calibrate());
 		}
 
 		/// <summary>
@@ -470,8 +479,25 @@ namespace PrinterCalibration
 		/// </summary>
 		private void StartColorimetryThread()
 		{
-			m_ThreadResult = m_ColorimeterCtrl.StartColorimetry(m_Notify);
-			m_Event.Set();
+			System.Threading.AutoResetEvent stopEvent = m_Event;
+			SetThreadResult(stopEvent, m_ColorimeterCtrl.StartColorimetry(m_Notify));
+		}
+
+		/// <summary>
+		/// Stores a worker's result and releases the wait on its event. When the wait has given up
+		/// after 30 s, the event is no longer m_Event: the late result is dropped, so it neither
+		/// signals a closed event nor overwrites the result of a later call.
+		/// </summary>
+		private void SetThreadResult(System.Threading.AutoResetEvent stopEvent, int result)
+		{
+			lock (stopEvent)
+			{
+				if (stopEvent == m_Event)
+				{
+					m_ThreadResult = result;
+					stopEvent.Set();
+				}
+			}
 		}
 
 		#endregion
@@ -784,7 +810,9 @@ namespace PrinterCalibration
 			}
 
 			// 工程Index
-			if (!CSingleton.Inf.IsFactoryMode)
+			// It is not read when the measurement file could not be written: there is no status
+			// change to send then.
+			if (!CSingleton.Inf.IsFactoryMode && m_CCalibStDat != null)
 			{
 				filePath = m_CCalibStDat.DatPath;
 				cComError = CSingleton.Com.SendFile(filePath);
@@ -843,9 +871,10 @@ namespace PrinterCalibration
 
 			// 先頭から現在のライン数-1まで検索
 			start = 0;
-			end = patchNum * currentLineNo - 1;
-			// With the same numbers this pass scans indices 0 through 18, because end is
-			// exclusive. If every patch is Fill, currentLineNo is returned unchanged.
+			end = patchNum * currentLineNo;
+			// This pass scans every patch of the lines before the current one, up to the last
+			// patch of the line just before it. If every patch is Fill, currentLineNo is returned
+			// unchanged.
 			for (int i = start; i < end; i++)
 			{
 				if (m_PatchDispArray[i].type != CPatch.PatchType.Fill)

@@ -71,11 +71,11 @@ namespace PrinterCalibration
             }
             else // パッチ描画エリアからはみ出す場合
             {
-                // パッチY位置を上部へ変更
-                PATCH_Y = regionTop + SPACING / 2;
-
                 // パッチ間隔を再計算
                 SPACING = (regionHeight / patchLine) - 30;
+
+                // パッチY位置を上部へ変更
+                PATCH_Y = regionTop + SPACING / 2;
             }
             // InitializeControl must follow the PATCH_Y and SPACING adjustment, because the radio
             // button positions are derived from them.
@@ -92,12 +92,12 @@ namespace PrinterCalibration
             // swallowed inside this handler.
             try {
                 // 1行前のパッチ線枠を消す
-                DrawRectangle(e.Graphics, new Pen(this.BackColor, 2), PastLineNo);
+                using (Pen pen = new Pen(this.BackColor, 2)) DrawRectangle(e.Graphics, pen, PastLineNo);
 
                 DrawMainPatchLines(e.Graphics);
 
                 // カレントパッチ線の描画
-                DrawRectangle(e.Graphics, new Pen(Color.Black, 2), CurrentLineNo);
+                using (Pen pen = new Pen(Color.Black, 2)) DrawRectangle(e.Graphics, pen, CurrentLineNo);
             }
             catch {
                 // 描画例外処理なし
@@ -117,8 +117,8 @@ namespace PrinterCalibration
             if (line < 0) {
                 line = 0;
             }
-            if (line > GetPatchInfo(PatchInfo.Line)) {
-                line = GetPatchInfo(PatchInfo.Line);
+            if (line >= GetPatchInfo(PatchInfo.Line)) {
+                line = GetPatchInfo(PatchInfo.Line) - 1;
             }
             //------------------
 
@@ -280,6 +280,8 @@ namespace PrinterCalibration
                             else  {
                                 CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_WARN, log);
                                 CSingleton.Log.FileOut();
+                                // Written above, before the dialog: not again after the switch.
+                                log = string.Empty;
                                 ColorimeterOffLine();
                             }
                             break;

@@ -208,7 +208,7 @@ namespace PrinterCalibration
 				CSingleton.Log.FileOut();
 
 				//校正
-				for (int i = 0; i < (m_I1iOinfo.CalibrationRetryMax - 1); i++)
+				for (int i = 0; i < m_I1iOinfo.CalibrationRetryMax; i++)
 				{
 					ret = m_I1iOctrl.Calibrate();
 					if (ret == CErrorInfo.OK)
@@ -571,12 +571,17 @@ namespace PrinterCalibration
 			finally
 			{
 				//最後にホームポジションに戻す
-				ret = m_I1iOctrl.GoToHomePosition();
-				if (ret != CErrorInfo.OK)
+				// A failed scan keeps its code; the move's code is kept only when the scan succeeded.
+				Int32 homeRet = m_I1iOctrl.GoToHomePosition();
+				if (homeRet != CErrorInfo.OK)
 				{
-					LogText = "*** !!! <Eye-One IO> AutoColorimetry Exception !!! ***, GoToHomePosition Failure = 0x" + ret.ToString("X");
+					LogText = "*** !!! <Eye-One IO> AutoColorimetry Exception !!! ***, GoToHomePosition Failure = 0x" + homeRet.ToString("X");
 					CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_WARN, LogText);
 					CSingleton.Log.FileOut();
+				}
+				if (ret == CErrorInfo.OK)
+				{
+					ret = homeRet;
 				}
 
 				m_ThreadResult = ret;

@@ -158,7 +158,7 @@ namespace PrinterCalibration.Tests
         {
             string[] strips = Strips();
             List<string> bad = strips[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            bad[6] = "20.00";
+            bad[15] = "20.00";
             Input(strips[0], strips[1], strips[2], strips[3], string.Join(" ", bad), strips[1]);
             using (ControllerRun controller = new ControllerRun())
             using (Dialogs dialogs = new Dialogs())
@@ -172,8 +172,9 @@ namespace PrinterCalibration.Tests
                 Assert.Equal(3, ProgramStart.Call(screen, "GetNextLineNo", 3));
                 ProgramStart.Field<RadioButton[]>(screen, "m_radBtnPatchLineNo")[1].Checked = true;
                 Assert.True(Dialogs.PumpUntil(() => !OKEnabled(screen)));
-                Assert.Equal(new[] { "Fill", "Fill", "Failure", "Fill" }, new[] { 6, 7, 8, 9 }.Select(i => Patch(screen, i)));
+                Assert.Equal(new[] { "Fill", "Fill", "Failure", "Fill" }, new[] { 9, 10, 11, 12 }.Select(i => Patch(screen, i)));
                 Assert.Equal(1, ProgramStart.Call(screen, "GetNextLineNo", 3));
+                Assert.Equal(1, ProgramStart.Call(screen, "GetNextLineNo", 2));
                 Assert.Equal(1, ProgramStart.Call(screen, "GetNextLineNo", 0));
                 Assert.True(Dialogs.PumpUntil(() => OKEnabled(screen)));
                 Click(screen, "btnOK");
@@ -228,7 +229,10 @@ namespace PrinterCalibration.Tests
         [Fact]
         public void DTP20SkipsTheChartsSkipPatchesAndHandlesTIDAndErrorNotices()
         {
-            Input(Strips().Select(strip => "1 1 1 " + strip + " 2 2 2 3 3 3").ToArray());
+            // The first strip lacks its last patch, which the DTP20 fails to read: that strip is
+            // dropped, not stored with a zero patch, and the next one measures the line again.
+            string[] strips = Strips().Select(strip => "1 1 1 " + strip + " 2 2 2 3 3 3").ToArray();
+            Input(new[] { string.Join(" ", strips[0].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Take(18)) }.Concat(strips).ToArray());
             Environment.SetEnvironmentVariable("COLORIMETER_ERROR_STRIP", "3");
             Environment.SetEnvironmentVariable("COLORIMETER_TID", "7 8 9");
             using (ControllerRun controller = new ControllerRun())
@@ -345,6 +349,19 @@ namespace PrinterCalibration.Tests
                     string path = Path.Combine("CBDATA", "Correct", lab[0], "Data", controller.Serial, lab[1], "Measurement.lab");
                     Assert.False(File.Exists(Path.Combine("CommonData", path)) || File.Exists(Path.Combine(controller.PrinterFolder, path)));
                 }
+                Assert.Equal(2, Status(controller, 1));
+
+                // OK while another program holds the measurement file open: it cannot be written,
+                // and the screen still leaves with the status unchanged.
+                screen = Measure(mdi, 0, "btnColorimetryLeft");
+                Assert.True(Dialogs.PumpUntil(() => OKEnabled(screen)));
+                string held = Path.Combine("CommonData", "CBDATA", "Correct", "EyeOne", "Data", controller.Serial, "000001", "Measurement.lab");
+                Directory.CreateDirectory(Path.GetDirectoryName(held));
+                using (new FileStream(held, FileMode.Create, FileAccess.Write, FileShare.None))
+                {
+                    Click(screen, "btnOK");
+                }
+                Assert.IsType<frmM5583_Operation>(Child(mdi));
                 Assert.Equal(2, Status(controller, 1));
             }
         }
