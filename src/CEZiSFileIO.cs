@@ -192,7 +192,7 @@ namespace PrinterCalibration
                         CUnlha32Utility.Error err = CUnlha32Utility.Compress(pathMgr.TemporaryFolderPath, uploadTmpPath);
                         if (err != CUnlha32Utility.Error.OK)
                         {
-                            uploadTmpPath = string.Empty;
+                            return Error.CompressFailure;
                         }
                     }
                     CFileUtility.DeleteFile(uploadPath);
@@ -541,7 +541,9 @@ namespace PrinterCalibration
                 CEZiSRCxml xmlUtil = CEZiSRCxml.GetObject(string.Empty);
                 xmlUtil.ReadXml(xmlPath);
                 string cmdLine = xmlUtil.GetValuePrintInfoIDArea(CEZiSRCxml.PrintInfoID.CmdLine);
-                return string.IsNullOrEmpty(cmdLine) ? new string[0] : cmdLine.Split(CEZiSFileIO.SEPARATOR);
+                // Split only at a separator that starts the next switch, so a value with spaces
+                // (a printer name) stays whole.
+                return string.IsNullOrEmpty(cmdLine) ? new string[0] : System.Text.RegularExpressions.Regex.Split(cmdLine, CEZiSFileIO.SEPARATOR + "(?=/)");
             }
             catch
             {

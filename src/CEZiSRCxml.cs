@@ -53,12 +53,12 @@ namespace PrinterCalibration
         }
         private string ToString(DateTime dt)
         {
-            // The "~" holds a fixed place at index 19; with K producing an offset such as
-            // "+09:00", index 23 is the colon inside the offset.
-            string s = dt.ToString("yyyy-MM-ddTHH:mm:ss~K");
+            // The "~" holds a fixed place at index 19; zzz always produces an offset such as
+            // "+09:00" (the local one, or "+00:00" for a UTC date), so index 23 is the colon
+            // inside the offset.
+            string s = dt.ToString("yyyy-MM-ddTHH:mm:ss~zzz");
             // This removes the offset colon, so "2000-01-02T03:04:05~+09:00" becomes
-            // "2000-01-02T03:04:05~+0900". For an unspecified-kind date K is empty and index 23 is
-            // out of range, so this throws.
+            // "2000-01-02T03:04:05~+0900".
             return s.Remove(23, 1);
         }
         /// <summary>

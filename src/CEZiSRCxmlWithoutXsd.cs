@@ -60,7 +60,8 @@ namespace PrinterCalibration
 			List<int> indexes = new List<int>();
 			for (int i = 0; i < GetCount(element); i++)
 			{
-				if (value == (string)GetValue(element, attribute, i))
+				// The attribute text is compared, since GetValue gives a date back as DateTime.
+				if (value == ((XmlElement)m_doc.DocumentElement.GetElementsByTagName(element).Item(i)).GetAttribute(attribute))
 				{
 					indexes.Add(i);
 				}

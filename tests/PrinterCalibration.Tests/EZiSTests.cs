@@ -224,13 +224,14 @@ namespace PrinterCalibration.Tests
         public void XmlSwitchAloneTakesTheStartOptionsOfItsXml()
         {
             string xml = Path.Combine(ProgramStart.NewFolder(), "a.xml");
-            File.WriteAllText(xml, "<ezisupport><remote_calibration><calibration_info command_line=\"/M=10 /SN=AB12345\"/></remote_calibration></ezisupport>");
+            File.WriteAllText(xml, "<ezisupport><remote_calibration><calibration_info command_line=\"/M=10 /PR=PRN 1 /SN=AB12345\"/></remote_calibration></ezisupport>");
             ProgramStart.SetCommandLine("/XML=" + xml);
             CStartUpParameter param = new CStartUpParameter();
 
             Assert.Equal(xml, param[CStartUpParameter.SW.XML_PATH]);
             Assert.Equal("10", param[CStartUpParameter.SW.MODE]);
             Assert.Equal("AB12345", param[CStartUpParameter.SW.SERIALNO]);
+            Assert.Equal("PRN 1", param[CStartUpParameter.SW.PRINTER]);
         }
 
         [Fact]
@@ -238,8 +239,11 @@ namespace PrinterCalibration.Tests
         {
             string xsd = Path.Combine(ProgramStart.BinFolder, "ControllerData", "CBDATA", "NkcRemoteCalibration.xsd");
             CEZiSRCxml written = CEZiSRCxml.GetObject(xsd);
-            written.SetValuePrintInfoArea(CEZiSRCxml.PrintInfoID.PrintDate, new DateTime(2025, 11, 10, 9, 8, 7, DateTimeKind.Local));
-            Assert.Matches(@"^2025-11-10T09:08:07~[+-]\d{4}$", written.GetValuePrintInfoIDArea(CEZiSRCxml.PrintInfoID.PrintDate));
+            foreach (DateTimeKind kind in new[] { DateTimeKind.Local, DateTimeKind.Unspecified })
+            {
+                written.SetValuePrintInfoArea(CEZiSRCxml.PrintInfoID.PrintDate, new DateTime(2025, 11, 10, 9, 8, 7, kind));
+                Assert.Matches(@"^2025-11-10T09:08:07~[+-]\d{4}$", written.GetValuePrintInfoIDArea(CEZiSRCxml.PrintInfoID.PrintDate));
+            }
 
             foreach (CEZiSRCxml reader in new[] { CEZiSRCxml.GetObject(xsd), CEZiSRCxml.GetObject(string.Empty) })
             {
