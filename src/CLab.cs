@@ -330,7 +330,8 @@ namespace PrinterCalibration
             result += (int)ReadLabFile(out lab2list, file2);
 
             //読み出し失敗していたらエラー
-            if (result != (int)Error.OK)
+            // An empty first file, or a second file with fewer samples than the first, fails too.
+            if (result != (int)Error.OK || lab1list.Length == 0 || lab2list.Length < lab1list.Length)
             {
                 deltaE = Double.MaxValue;
                 return Error.LabReadFailure;
@@ -339,8 +340,7 @@ namespace PrinterCalibration
             deltaE = 0.0;
 
             // The pairs are matched by line index, so both files must list samples in the same
-            // order. A shorter second file throws IndexOutOfRange, and an empty first file divides
-            // 0 by 0 and gives NaN.
+            // order.
             for (int i = 0; i < lab1list.Length; i++)
             {
                 double thisDeltaE = 0.0;
@@ -376,7 +376,7 @@ namespace PrinterCalibration
             result += (int)ReadLabFile(out lab2list, file2);
 
             //読み出し失敗していたらエラー
-            if (result != (int)Error.OK)
+            if (result != (int)Error.OK || lab1list.Length == 0 || lab2list.Length < lab1list.Length)
             {
                 deltaE2000 = Double.MaxValue;
                 return Error.LabReadFailure;
@@ -384,7 +384,7 @@ namespace PrinterCalibration
 
             deltaE2000 = 0.0;
 
-            // The same pairing and empty-file rules apply as in the ΔEab average above.
+            // The same pairing and file-length rules apply as in the ΔEab average above.
             for (int i = 0; i < lab1list.Length; i++)
             {
                 double thisDeltaE = 0.0;

@@ -220,7 +220,7 @@ namespace PrinterCalibration.Tests
         public void VerifyJudgesTheMeanDeltaE2000WithTheSettingLimits()
         {
             using (ControllerRun controller = new ControllerRun())
-            using (Dialogs dialogs = new Dialogs(DialogResult.Yes, DialogResult.No))
+            using (Dialogs dialogs = new Dialogs(DialogResult.Yes, DialogResult.No, DialogResult.No))
             {
                 frmM5583_Operation op = Open(controller, "2", dialogs, null, "000001,41725,1,7,," + Stamp(90) + "," + Stamp(30), "000002,41726,1,0,,,");
                 string standard = Data(@"Verify/EyeOne/Resources/Default/000001/Standard.lab");
@@ -239,6 +239,12 @@ namespace PrinterCalibration.Tests
                 Assert.True(dialogs.Showed("No.2436"));
                 Assert.True(controller.Logged("/RFL=0"));
                 Assert.Equal("7", Row(1)[3]);
+
+                // A measurement shorter than the standard is an error, judged NG.
+                File.WriteAllLines(measurement, File.ReadAllLines(measurement).Take(1));
+                dialogs.Shown.Clear();
+                Click(op, "btnVerify");
+                Assert.True(dialogs.Showed("No.2436"));
 
                 // Warning limit 2.0 first, then the verify limit 4.0; DECIMAL_POSITION scales them.
                 Func<double, object> result = deltaE => ProgramStart.Call(op, "GetVerifyResult", deltaE, 1);
