@@ -131,9 +131,8 @@ namespace PrinterCalibration
 
         public bool IsVer1Data(string clbDatPath)
         {
-            // The extension comparison is case-sensitive, so ".DAT" on a CD drive is not treated
-            // as Ver1 data.
-            return (CFileUtility.IsCDDrive(clbDatPath) && Path.GetExtension(clbDatPath) == ".dat");
+            // The extension comparison ignores case, so ".DAT" on a CD drive is Ver1 data too.
+            return (CFileUtility.IsCDDrive(clbDatPath) && string.Compare(Path.GetExtension(clbDatPath), ".dat", true) == 0);
         }
 
         /// <summary>
@@ -151,7 +150,7 @@ namespace PrinterCalibration
                 {
                     listCount = colorimeterID.Count;
                 }
-                for (int i = 0; i < listCount; i++)
+                for (int i = 0; i < listCount && ret; i++)
                 {
                     List<string> list = this.m_CPathMgr.GetCheckFileList(calibIndexNum, colorimeterID[i]);
                     for (int j = 0; j < list.Count; j++)

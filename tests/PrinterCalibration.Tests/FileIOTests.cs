@@ -85,7 +85,7 @@ namespace PrinterCalibration.Tests
         public void ReadWithControllerAsksBeforeOverwritingThenSendsTheDataAndReceivesIt()
         {
             using (ControllerRun controller = new ControllerRun())
-            using (Dialogs dialogs = new Dialogs(DialogResult.Yes, DialogResult.Yes))
+            using (Dialogs dialogs = new Dialogs(DialogResult.Yes, DialogResult.Yes, DialogResult.Yes, DialogResult.Yes, DialogResult.Yes))
             {
                 string folder = ProgramStart.NewFolder();
                 frmMdiBase mdi = Start(folder, controller.Switches("2"));
@@ -100,6 +100,15 @@ namespace PrinterCalibration.Tests
                 Assert.EndsWith("\r\n", overlay);
                 Assert.Equal(overlay, File.ReadAllText(Path.Combine(folder, "CommonData", "CBDATA", "OverlayDisplay.dat")));
                 Assert.Equal(cbd, CSingleton.Module.ReadingPath);
+
+                // A data folder read through its CLB file named with an upper-case extension (the
+                // lower-case name stays for the checks, as Windows names ignore case).
+                string data = Path.Combine(ProgramStart.NewFolder(), "CBDATA");
+                ProgramStart.CopyTree(Path.Combine(controller.PrinterFolder, "CBDATA"), data);
+                File.Copy(Clb(data), Path.ChangeExtension(Clb(data), ".DAT"));
+                dialogs.Shown.Clear();
+                Press(Child(mdi), "txtReadingPath", Path.ChangeExtension(Clb(data), ".DAT"), "btnDataReading");
+                Assert.True(dialogs.Showed("Reading complete"), string.Join("\n", dialogs.Shown));
                 mdi.ExitProcess(0);
             }
         }
