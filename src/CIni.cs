@@ -10,7 +10,7 @@ namespace PrinterCalibration
     /// </summary>
     internal class CIni
     {
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
         private static extern uint GetPrivateProfileString(
             string lpApplicationName,
             string lpKeyName,
@@ -19,7 +19,7 @@ namespace PrinterCalibration
             uint nSize,
             string lpFileName);
 
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
         private static extern uint WritePrivateProfileString(
             string lpApplicationName,
             string lpEntryName,

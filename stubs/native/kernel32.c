@@ -1,10 +1,12 @@
 /*
  * Stand-in for the Windows kernel32.dll profile functions used by CIni.cs
- * (GetPrivateProfileString, WritePrivateProfileString), so that
+ * (GetPrivateProfileString(W), WritePrivateProfileString(W)), so that
  * PrinterCalibration runs under Mono on Linux; it is not the original.
  *
- * Mono passes the strings as UTF-8 char * and the StringBuilder as a char
- * buffer of nSize + 1 bytes.  The Windows rules the program relies on:
+ * CIni imports the wide functions (...W), which take UTF-16LE strings and
+ * convert them to call the UTF-8 ones, to which Mono passes the strings as
+ * UTF-8 char * and the StringBuilder as a char buffer of nSize + 1 bytes.
+ * The Windows rules the program relies on:
  *  - section and key names are compared without regard to case;
  *  - whitespace around keys and values is ignored, and a value wrapped in
  *    matching quotes is returned without them;
@@ -359,5 +361,64 @@ done_text:
 done:
 	free(path);
 	pthread_mutex_unlock(&profile_lock);
+	return ok;
+}
+
+/* The wide entry points, which CIni imports (CharSet.Unicode): Mono passes UTF-16LE strings and
+ * nSize counts UTF-16 units. They convert to UTF-8 and call the functions above. */
+static char *from_utf16(const unsigned short *s)
+{
+	size_t n = 0, len;
+
+	if (!s)
+		return NULL;
+	while (s[n])
+		n++;
+	return convert("UTF-8", "UTF-16LE", (const char *)s, n * 2, &len);
+}
+
+unsigned int GetPrivateProfileStringW(const unsigned short *lpAppName, const unsigned short *lpKeyName,
+				      const unsigned short *lpDefault, unsigned short *lpReturnedString,
+				      unsigned int nSize, const unsigned short *lpFileName)
+{
+	char *app = from_utf16(lpAppName), *key = from_utf16(lpKeyName), *def = from_utf16(lpDefault);
+	char *file = from_utf16(lpFileName), *buf, *wide = NULL;
+	size_t len = 0, n;
+
+	if (!lpReturnedString || nSize == 0)
+		n = 0;
+	else {
+		if ((buf = malloc(nSize * 3 + 1)) != NULL) {
+			GetPrivateProfileString(app, key, def, buf, nSize * 3 + 1, file);
+			wide = convert("UTF-16LE", "UTF-8", buf, strlen(buf), &len);
+			free(buf);
+		}
+		n = wide ? len / 2 : 0;
+		if (n > nSize - 1)
+			n = nSize - 1;
+		if (n)
+			memcpy(lpReturnedString, wide, n * 2);
+		lpReturnedString[n] = 0;
+	}
+	free(wide);
+	free(app);
+	free(key);
+	free(def);
+	free(file);
+	return n;
+}
+
+unsigned int WritePrivateProfileStringW(const unsigned short *lpAppName, const unsigned short *lpKeyName,
+					const unsigned short *lpString, const unsigned short *lpFileName)
+{
+	char *app = from_utf16(lpAppName), *key = from_utf16(lpKeyName), *value = from_utf16(lpString);
+	char *file = from_utf16(lpFileName);
+	/* A string that does not convert fails the write rather than deleting its key or section. */
+	unsigned int ok = (!lpKeyName || key) && (!lpString || value) ? WritePrivateProfileString(app, key, value, file) : 0;
+
+	free(app);
+	free(key);
+	free(value);
+	free(file);
 	return ok;
 }
