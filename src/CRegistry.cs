@@ -58,7 +58,10 @@ namespace PrinterCalibration
 		public void DeleteSubkey()
 		{
 			// Removes every subkey below the open key; the key itself stays.
-			m_RegKey.DeleteSubKeyTree("");
+			foreach (string name in m_RegKey.GetSubKeyNames())
+			{
+				m_RegKey.DeleteSubKeyTree(name);
+			}
 		}
 
 		public void DeleteKey(string keyName)
