@@ -245,10 +245,10 @@ namespace PrinterCalibration
                 }
 
                 //情報のバックアップ
+                // The backup list is refilled on every read, so it stays in line with m_CsvData.
+                m_BackUpData.Clear();
                 for (int index = 0; index < m_CsvData.Count; index++)
                 {
-                    // The backup list is appended to and never cleared, so reading twice with the
-                    // same instance leaves it longer than m_CsvData and out of line with it.
                     m_BackUpData.Add((string[])m_CsvData[index].Clone());
                 }
 
@@ -664,9 +664,11 @@ namespace PrinterCalibration
                 }
 
                 // The five status fields now come from the source, while the display columns keep
-                // the base values. The write result is ignored, so a failed write still returns
-                // count.
-                statusBase.WriteCalibStatusDat( newFile );
+                // the base values. A failed write reports 0, as a failed merge does.
+                if ( statusBase.WriteCalibStatusDat( newFile ) != Error.OK )
+                {
+                    return 0;
+                }
             }
             catch
             {
