@@ -114,8 +114,9 @@ namespace PrinterCalibration
             if (!this.Selectable)
             {
                 // Selected cells take the grid's BackgroundColor, not the cell's BackColor, and
-                // the grid's ForeColor. This hides the selection colors.
-                if (this[e.ColumnIndex, e.RowIndex].Selected)
+                // the grid's ForeColor. This hides the selection colors. Header cells (index -1)
+                // are left as they are.
+                if (e.ColumnIndex >= 0 && e.RowIndex >= 0 && this[e.ColumnIndex, e.RowIndex].Selected)
                 {
                     e.CellStyle.SelectionBackColor = this.BackgroundColor;
                     e.CellStyle.SelectionForeColor = ForeColor;

@@ -24,9 +24,10 @@ namespace PrinterCalibration
 
         protected override void OnTextChanged(EventArgs e)
         {
-            // Empty text is allowed while editing. Unparsable text reverts to Value, which catches
-            // a second '-' or '.' that the key filter lets through.
-            if ((string.IsNullOrEmpty(this.Text) == false))
+            // Empty text and a lone '-' (the start of a negative number) are allowed while
+            // editing. Unparsable text reverts to Value, which catches a second '-' or '.' that
+            // the key filter lets through.
+            if ((string.IsNullOrEmpty(this.Text) == false) && this.Text != "-")
             {
                 decimal tmp = new decimal();
                 if (decimal.TryParse(this.Text, out tmp) == false)
@@ -34,6 +35,7 @@ namespace PrinterCalibration
                     this.Text = this.Value.ToString();
                 }
             }
+            base.OnTextChanged(e);
         }
 
         protected override void OnKeyPress(KeyPressEventArgs e)

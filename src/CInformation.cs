@@ -196,8 +196,9 @@ namespace PrinterCalibration
 			get 
 			{
 				// Only mode values defined in CModuleDef.BootMode (0, 1, 2, 10, 100) count as
-				// normal.
-				return Enum.IsDefined(typeof(CModuleDef.BootMode), int.Parse(m_PrinterInfo.Mode));
+				// normal; a missing or non-numeric mode does not.
+				int mode;
+				return int.TryParse(m_PrinterInfo.Mode, out mode) && Enum.IsDefined(typeof(CModuleDef.BootMode), mode);
 			}
 		}
 

@@ -7,6 +7,7 @@ namespace PrinterCalibration
     /// <summary>
     /// Links a string key to an error ID on a type or member; one member may carry several keys.
     /// </summary>
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     class ErrorMessageAttriibute : System.Attribute
     {
         public const string C_SET_CARIB_TABLE   = "SET_CARIB_TABLE";          // キャリブレーション補正テーブル取得＆読込

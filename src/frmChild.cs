@@ -178,8 +178,8 @@ namespace PrinterCalibration
             }
 
             // When no header matches, the loop leaves the index equal to ColumnNoColorimeter, and
-            // that column is the one read.
-            if (colorMeasureCol != -1)
+            // an empty string is returned as for a failed read.
+            if (colorMeasureCol != -1 && colorMeasureCol < calibStatus.ColumnNoColorimeter)
             {
                 int row = calibStatus.GetData().FindIndex(data => data[0] == clbIndex.ToString("000000"));
                 int value = 0;

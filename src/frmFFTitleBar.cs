@@ -70,6 +70,11 @@ namespace PrinterCalibration
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                m_Font.Dispose();
+                m_Bitmap.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -133,8 +138,8 @@ namespace PrinterCalibration
 
         private void frmFFTitleBar_Load(object sender, EventArgs e)
         {
-            // Position and width come from the owner only at Load. Later moves are tracked by
-            // message 126 in WndProc.
+            // Position and width come from the owner only at Load. In FF mode the owner blocks
+            // SC_MOVE, so it is not moved; a display change (message 126) realigns the bar.
             Alignment();
 
             // タイトルバー本体
@@ -185,7 +190,7 @@ namespace PrinterCalibration
             LOGFONT lfg = new LOGFONT();
 
             this.Font.ToLogFont(lfg);               // フォント情報の取得
-            lfg.lfHeight += 3;                      // フォントサイズアップ
+            lfg.lfHeight -= 3;                      // フォントサイズアップ
             lfg.lfWeight = FW_BOLD;                 // ボールドオン
             lfg.lfCharSet = charset;                // キャラクタセット指定
             lfg.lfFaceName = fontName;              // フォント名
@@ -205,8 +210,8 @@ namespace PrinterCalibration
         /// </summary>
         protected override void WndProc(ref Message m)
         {
-            // Message 126 realigns before base handling, and 132 never reaches the base. Every
-            // WM_SYSCOMMAND, not only SC_CLOSE, ends without calling the base.
+            // Message 126 realigns before base handling, and 132 never reaches the base. Of the
+            // WM_SYSCOMMANDs only SC_CLOSE ends without calling the base.
             switch (m.Msg)
             {
                 case 126:
@@ -225,6 +230,7 @@ namespace PrinterCalibration
                     {
                         return;
                     }
+                    base.WndProc(ref m);
                     break;
 
                 default:

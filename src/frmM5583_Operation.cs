@@ -206,9 +206,9 @@ namespace PrinterCalibration
         private void frmM5583_Operation_Shown(object sender, EventArgs e)
         {
             // Auto-run clicks the button for the next step of the focused row's status. Statuses
-            // outside 0 to 7 click nothing. The flag is cleared so this happens only on the first
-            // Shown.
-            if (m_isAutoRunNextState)
+            // outside 0 to 7 click nothing, and with no focused row (no rows read) nothing is
+            // clicked. The flag is cleared so this happens only on the first Shown.
+            if (m_isAutoRunNextState && lstvData.FocusedItem != null)
             {
                 // GetCalibIndex needs a focused row; FocusedItem.Index is read directly.
                 this.GetCalibIndex();
@@ -878,7 +878,9 @@ namespace PrinterCalibration
             int dueTime = (60 - this.GetRemainingTimeSpan(index).Seconds) * 1000;
             // The callback runs on a thread-pool thread, with the row index boxed as its state.
             // The slot is indexed by data row, so the array must be at least as long as the row
-            // count built in Load.
+            // count built in Load. A timer still in the slot (a chart printed again while drying)
+            // is released first.
+            this.ReleaseTimer(index);
             m_CountDownTimer[index] = new Timer(tcb, index, dueTime, 60000);
         }
 

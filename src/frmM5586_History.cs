@@ -284,9 +284,13 @@ namespace PrinterCalibration
 		private void btnRevert_Click(object sender, EventArgs e)
 		{
 			// The lock orders this click against the worker threads that rebuild the lists in
-			// UpdateFormThread and cmbSelectedIndexChangedThread.
+			// UpdateFormThread and cmbSelectedIndexChangedThread. Those hold it while they Invoke
+			// onto this thread, so it is waited for with the messages still handled.
 			object obj = m_LockObject;
-			lock (obj)
+			while (!Monitor.TryEnter(obj, 10))
+			{
+				Application.DoEvents();
+			}
 			{
 				// Err stays UnknownError for anything thrown before the revert result is checked,
 				// so the failure dialog shows sub number 0. Only a failed revert sets it to 1.
@@ -419,6 +423,7 @@ namespace PrinterCalibration
 				{
 					CMsgDialog.CloseDialog();
 					ChangeEnabled(true);
+					Monitor.Exit(obj);
 				}
 			}
 		}
@@ -430,8 +435,12 @@ namespace PrinterCalibration
 		/// <param name="e">イベント引数</param>
 		private void btnRead_Click(object sender, EventArgs e)
 		{
+			// As in btnRevert_Click, the lock is waited for with the messages still handled.
 			object obj = m_LockObject;
-			lock (obj)
+			while (!Monitor.TryEnter(obj, 10))
+			{
+				Application.DoEvents();
+			}
 			{
 				// Err records which step failed so that GetReadErrorSubNumber can map it. A
 				// missing source file and a failed SendFile both give 1, Create gives 2, Reflect
@@ -594,6 +603,7 @@ namespace PrinterCalibration
 				{
 					CMsgDialog.CloseDialog();
 					ChangeEnabled(true);
+					Monitor.Exit(obj);
 				}
 			}
 		}

@@ -312,8 +312,13 @@ namespace PrinterCalibration
             this.Width = Math.Max(btnAreaWidth, msgWidth);
 
             // The gap between label and buttons equals the label's top offset. A label at Y 10
-            // that is 13 high puts the buttons at Y 33.
+            // that is 13 high puts the buttons at Y 33. With an icon they go no higher than the
+            // same gap below the icon, so a 32-high icon at Y 10 puts them at Y 52 at least.
             p.Y = lblMsg.Location.Y * 2 + lblMsg.Size.Height;
+            if (m_MsgIcon != null)
+            {
+                p.Y = Math.Max(p.Y, frmMessageBox.MARGIN * 2 + m_MsgIcon.Height);
+            }
             switch (m_BtnNum)
             {
                 case 1:

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using PrinterCalibration;
@@ -119,9 +120,15 @@ namespace PrinterCalibration.Tests
                 Deliver(folder, "MeasurementAB1234500002.lab");
                 Deliver(folder, "DownloadCorrectionDataAB1234500002.xml");
                 Dialogs.PumpUntil(() => ProgramStart.Field<Button>(history, "btnRead").Enabled);
-                // Each file raises more than one watcher event; the later refreshes hold the
-                // screen's lock while they wait for this thread, so they run before a click.
-                Dialogs.Pump(1000);
+                // Delivered again just before Read is clicked: its refresh takes the screen's lock
+                // first and waits for this thread to show the data (before the mend, a deadlock).
+                object refresh = ProgramStart.Field<object>(history, "m_LockObject");
+                lock (refresh)
+                {
+                    Deliver(folder, "DownloadCorrectionDataAB1234500002.xml");
+                    Dialogs.Pump(500);
+                }
+                Thread.Sleep(100);
                 Click(history, "btnRead");
                 Dialogs.PumpUntil(() => controller.Logged("applied chart AB1234500002"));
                 Assert.True(controller.Logged("CreateCorrectValue  /CI=1 | /N=EyeOne | /CNO=AB1234500002"));
@@ -133,11 +140,9 @@ namespace PrinterCalibration.Tests
                 Deliver(folder, "MeasurementAB1234500002.lab", "AB1234500001");
                 Deliver(folder, "DownloadCorrectionDataAB1234500002.xml", "AB1234500001");
                 Dialogs.PumpUntil(() => ProgramStart.Field<Button>(history, "btnRead").Enabled);
-                Dialogs.Pump(1000);
                 Click(history, "btnRead");
                 Dialogs.PumpUntil(() => ProgramStart.Field<Button>(history, "btnRevert").Enabled);
                 File.Delete(Ezis(folder, "Upload", "RegApplyCorrectionDataAB1234500002.xml"));
-                Dialogs.Pump(1000);
                 Click(history, "btnRevert");
                 Dialogs.PumpUntil(() => File.Exists(Ezis(folder, "Upload", "RegApplyCorrectionDataAB1234500002.xml")));
                 Assert.True(controller.Logged("Res_RevertCorrectValue  0 | AB1234500002"));

@@ -75,6 +75,34 @@ namespace PrinterCalibration.Tests
         }
 
         [Fact]
+        public void MessageBoxButtonsSitBelowItsIcon()
+        {
+            frmMdiBase mdi = Start(ProgramStart.NewFolder(), "/M=0");
+            int buttonTop = 0;
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form is frmMessageBox && form.Visible)
+                    {
+                        timer.Stop();
+                        buttonTop = ProgramStart.Field<Button>(form, "btnLeft").Top;
+                        form.DialogResult = DialogResult.OK;
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+            CMsgDialog.ShowMessageDialog(mdi, "Done.", CMsgDialog.Level.Attention, CMsgDialog.DispBtn.OK);
+            timer.Dispose();
+            mdi.ExitProcess(0);
+
+            // The icon is drawn at (10,10).
+            Assert.True(buttonTop >= 10 + System.Drawing.SystemIcons.Asterisk.Height, "button top " + buttonTop);
+        }
+
+        [Fact]
         public void LogSettingIsWrittenAndEnabledLevelsAreAppended()
         {
             string folder = ProgramStart.Run("/M=0", "/LV=1", "/PR=PRN1", "/PRS=P1", "/SN=AB12345");
