@@ -122,12 +122,15 @@ namespace PrinterCalibration.Tests
                 Dialogs.PumpUntil(() => ProgramStart.Field<Button>(history, "btnRead").Enabled);
                 // Delivered again just before Read is clicked: its refresh takes the screen's lock
                 // first and waits for this thread to show the data (before the mend, a deadlock).
+                // The lock is taken as the screen does, letting a refresh still holding it finish.
                 object refresh = ProgramStart.Field<object>(history, "m_LockObject");
-                lock (refresh)
+                while (!Monitor.TryEnter(refresh, 10))
                 {
-                    Deliver(folder, "DownloadCorrectionDataAB1234500002.xml");
-                    Dialogs.Pump(500);
+                    Application.DoEvents();
                 }
+                Deliver(folder, "DownloadCorrectionDataAB1234500002.xml");
+                Dialogs.Pump(500);
+                Monitor.Exit(refresh);
                 Thread.Sleep(100);
                 Click(history, "btnRead");
                 Dialogs.PumpUntil(() => controller.Logged("applied chart AB1234500002"));
