@@ -132,7 +132,7 @@ namespace PrinterCalibration
         public bool IsVer1Data(string clbDatPath)
         {
             // The extension comparison ignores case, so ".DAT" on a CD drive is Ver1 data too.
-            return (CFileUtility.IsCDDrive(clbDatPath) && string.Compare(Path.GetExtension(clbDatPath), ".dat", true) == 0);
+            return (CFileUtility.IsCDDrive(clbDatPath) && Path.GetExtension(clbDatPath).ToLower() == ".dat");
         }
 
         /// <summary>

@@ -782,7 +782,7 @@ namespace PrinterCalibration
 
                 // Ver2Data: LHA or Dir
                 // Ver1Data: DAT
-                if (string.Compare(Path.GetExtension(src), DAT_EXTENSION, true) != 0)
+                if (Path.GetExtension(src).ToLower() != DAT_EXTENSION)
                 {
                     // 解凍して選択ダイアログ
                     copyWorkFolder = tmpFolder;
