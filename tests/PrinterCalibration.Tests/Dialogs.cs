@@ -19,6 +19,9 @@ namespace PrinterCalibration.Tests
 
         public readonly List<string> Shown = new List<string>();
 
+        /// <summary>Each message box seen, in the order it opened.</summary>
+        public readonly List<Form> Boxes = new List<Form>();
+
         public Dialogs(params DialogResult[] answers)
         {
             m_Answers = new Queue<DialogResult>(answers);
@@ -42,6 +45,7 @@ namespace PrinterCalibration.Tests
                     text.Append('|').Append(c.Text);
                 }
                 Shown.Add(text.ToString());
+                Boxes.Add(form);
                 if (form.Modal)
                 {
                     form.DialogResult = m_Answers.Count > 0 ? m_Answers.Dequeue() : DialogResult.OK;

@@ -78,24 +78,12 @@ namespace PrinterCalibration.Tests
         public void MessageBoxButtonsSitBelowItsIcon()
         {
             frmMdiBase mdi = Start(ProgramStart.NewFolder(), "/M=0");
-            int buttonTop = 0;
-            Timer timer = new Timer { Interval = 50 };
-            timer.Tick += (sender, e) =>
+            int buttonTop;
+            using (Dialogs dialogs = new Dialogs())
             {
-                foreach (Form form in Application.OpenForms)
-                {
-                    if (form is frmMessageBox && form.Visible)
-                    {
-                        timer.Stop();
-                        buttonTop = ProgramStart.Field<Button>(form, "btnLeft").Top;
-                        form.DialogResult = DialogResult.OK;
-                        return;
-                    }
-                }
-            };
-            timer.Start();
-            CMsgDialog.ShowMessageDialog(mdi, "Done.", CMsgDialog.Level.Attention, CMsgDialog.DispBtn.OK);
-            timer.Dispose();
+                CMsgDialog.ShowMessageDialog(mdi, "Done.", CMsgDialog.Level.Attention, CMsgDialog.DispBtn.OK);
+                buttonTop = ProgramStart.Field<Button>(dialogs.Boxes[0], "btnLeft").Top;
+            }
             mdi.ExitProcess(0);
 
             // The icon is drawn at (10,10).
