@@ -19,7 +19,7 @@ namespace PrinterCalibration
 			CStartUpParameter startParam = new CStartUpParameter();
 			// Mode 100 uploads the application info XML, exits with 0 or 2, and never shows a
 			// dialog.
-			bool isNumerical = startParam[CStartUpParameter.SW.MODE] == (100).ToString();
+			bool isNumerical = startParam[CStartUpParameter.SW.MODE] == CModuleDef.MODE_EZiS_UPLOAD.ToString();
 			try
 			{
 				// Current directory setting
@@ -89,7 +89,7 @@ namespace PrinterCalibration
 			string fontName = GetDialogMsg(3000, "Arial", msgIniPath);
 			string charset = GetDialogMsg(3018, "1", msgIniPath);
 			string msg = GetDialogMsg(3552, "No.", msgIniPath);
-			msg += (7403).ToString() + Environment.NewLine;
+			msg += ((int)CMsgIniDef.ErrorID.ERR_7403_ALREADYRUNNING).ToString() + Environment.NewLine;
 			msg += GetDialogMsg(55040, "%s is already running.", msgIniPath);
 			msg = msg.Replace("%s", GetDialogMsg(40624, "Printer Calibration", msgIniPath));// Printer Calibration
 			ShowMsgDialog(title, msg, fontName, charset);
@@ -102,7 +102,7 @@ namespace PrinterCalibration
 			string fontName = GetDialogMsg(3000, "Arial", msgIniPath);
 			string charset = GetDialogMsg(3018, "1", msgIniPath);
 			string msg = GetDialogMsg(3552, "No.", msgIniPath);
-			msg += (7402).ToString() + Environment.NewLine;
+			msg += ((int)CMsgIniDef.ErrorID.ERR_7402_REINSTALL).ToString() + Environment.NewLine;
 			msg += GetDialogMsg(55081, "Could not start the application. \r\nReinstall the program. ", msgIniPath);
 			ShowMsgDialog(title, msg, fontName, charset);
 		}
