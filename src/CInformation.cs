@@ -252,7 +252,7 @@ namespace PrinterCalibration
 			{
 				// Levels 5 to 9 are the translator variants of 0 to 4 in PasswordLevel order, so
 				// each role accepts both. For example, 6 (TRANSLATER_OWNER) counts as owner.
-				return (this.Level == 0) || (this.Level == 5);
+				return (this.Level == (int)CModuleDef.PasswordLevel.OPERATER) || (this.Level == (int)CModuleDef.PasswordLevel.TRANSLATER_OPERATER);
 			}
 		}
 
@@ -261,7 +261,7 @@ namespace PrinterCalibration
 		{
 			get
 			{
-				return (this.Level == 1) || (this.Level == 6);
+				return (this.Level == (int)CModuleDef.PasswordLevel.OWNER) || (this.Level == (int)CModuleDef.PasswordLevel.TRANSLATER_OWNER);
 			}
 		}
 
@@ -270,7 +270,7 @@ namespace PrinterCalibration
 		{
 			get
 			{
-				return (this.Level == 2) || (this.Level == 7);
+				return (this.Level == (int)CModuleDef.PasswordLevel.SERVICEMAN) || (this.Level == (int)CModuleDef.PasswordLevel.TRANSLATER_SERVICEMAN);
 			}
 		}
 
@@ -280,7 +280,7 @@ namespace PrinterCalibration
 			get
 			{
 				// Developer levels also count as factory.
-				return (this.Level == 3) || (this.Level == 8) || this.IsDeveloperMode;
+				return (this.Level == (int)CModuleDef.PasswordLevel.FACTORY) || (this.Level == (int)CModuleDef.PasswordLevel.TRANSLATER_FACTORY) || this.IsDeveloperMode;
 			}
 		}
 
@@ -289,7 +289,7 @@ namespace PrinterCalibration
 		{
 			get
 			{
-				return (this.Level == 4) || (this.Level == 9);
+				return (this.Level == (int)CModuleDef.PasswordLevel.DEVELOPER) || (this.Level == (int)CModuleDef.PasswordLevel.TRANSLATER_DEVELOPER);
 			}
 		}
 
