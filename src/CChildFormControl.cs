@@ -29,11 +29,11 @@ namespace PrinterCalibration
                 }
                 else if (CSingleton.Inf.IsFactoryMode)
                 {
-                    return (frmBase)new frmM5583_Operation();
+                    return new frmM5583_Operation();
                 }
                 else
                 {
-                    return (frmBase)new frmM5582_Menu();
+                    return new frmM5582_Menu();
                 }
             }
 
@@ -43,7 +43,7 @@ namespace PrinterCalibration
                 switch (e.btnKey)
                 {
                     case frmBase.ButtonKey.Return:
-                        return (frmBase)new frmM5582_Menu();
+                        return new frmM5582_Menu();
                     default:
                         return null;
                 }
@@ -54,13 +54,13 @@ namespace PrinterCalibration
                 switch (e.btnKey)
                 {
                     case frmBase.ButtonKey.Operation:
-                        return (frmBase)new frmM5583_Operation();
+                        return new frmM5583_Operation();
                     case frmBase.ButtonKey.FileIO:
-                        return (frmBase)new frmM5585_FileIO();
+                        return new frmM5585_FileIO();
                     case frmBase.ButtonKey.History:
-                        return (frmBase)new frmM5586_History();
+                        return new frmM5586_History();
                     case frmBase.ButtonKey.SelectLang:
-                        return (frmBase)new frmM5581_Setting();
+                        return new frmM5581_Setting();
                     default:
                         return null;
                 }
@@ -78,7 +78,7 @@ namespace PrinterCalibration
                         {
                             return null;
                         }
-                        return (frmBase)new frmM5582_Menu();
+                        return new frmM5582_Menu();
                     case frmBase.ButtonKey.Colorimetry:
                         return this.GetColorimetryChild(frm, e);
                     default:
@@ -112,7 +112,7 @@ namespace PrinterCalibration
                 switch (e.btnKey)
                 {
                     case frmBase.ButtonKey.Return:
-                        return (frmBase)new frmM5582_Menu();
+                        return new frmM5582_Menu();
                     default:
                         return null;
                 }
@@ -124,7 +124,7 @@ namespace PrinterCalibration
                 switch (e.btnKey)
                 {
                     case frmBase.ButtonKey.Return:
-                        return (frmBase)new frmM5582_Menu();
+                        return new frmM5582_Menu();
                     default:
                         return null;
                 }
@@ -143,7 +143,7 @@ namespace PrinterCalibration
                 switch (e.colorimeter)
                 {
                     case CModuleDef.Colorimeter.DTP20:
-                        return (frmBase)new frmM5584_Colorimetry_DTP20(frm, e.calibIndex, e.chart);
+                        return new frmM5584_Colorimetry_DTP20(frm, e.calibIndex, e.chart);
                     case CModuleDef.Colorimeter.EyeOne:
                     case CModuleDef.Colorimeter.EyeOneUV:
                     case CModuleDef.Colorimeter.i1Pro3:
@@ -178,11 +178,11 @@ namespace PrinterCalibration
                         // controller's type decides which form is shown.
                         if (CSingleton.Ctrl.ColorimeterList[(int)e.colorimeter] is CControl_EyeOneIO)
                         {
-                            return (frmBase)new frmM5584_Colorimetry_EyeOneIO(frm, e.calibIndex, e.chart, e.colorimeter);
+                            return new frmM5584_Colorimetry_EyeOneIO(frm, e.calibIndex, e.chart, e.colorimeter);
                         }
                         else
                         {
-                            return (frmBase)new frmM5584_Colorimetry_EyeOne(frm, e.calibIndex, e.chart, e.colorimeter);
+                            return new frmM5584_Colorimetry_EyeOne(frm, e.calibIndex, e.chart, e.colorimeter);
                         }
                     default:
                         return null;
