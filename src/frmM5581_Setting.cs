@@ -31,7 +31,7 @@ namespace PrinterCalibration
         public frmM5581_Setting()
         {
             InitializeComponent();
-            m_strWindowName = CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_41541_SELECT_LANGUAGE);
+            m_strWindowName = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41541_SELECT_LANGUAGE);
             m_strWindowNo = "M5581";
             m_CPathMgr = new CPathManager(CSingleton.Inf.BootMode, CSingleton.Inf.SerialNo);
 
@@ -160,8 +160,8 @@ namespace PrinterCalibration
         /// </summary>
         private void InitializeControl()
         {
-            lblSelectLang.Text = CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_41097_LANGUAGE);
-            btnReturn.Text = CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_20125_RETURN);
+            lblSelectLang.Text = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41097_LANGUAGE);
+            btnReturn.Text = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_20125_RETURN);
 
             // Set after the text so the auto-sized width is final. The label ends 10 px left of
             // the combo box: with width 97 and combo left 362, Left becomes 255.

@@ -517,8 +517,8 @@ namespace PrinterCalibration
                     // Created only after the message file is set, because the title font name and
                     // size come from it.
                     m_frmFFTitleBar = new frmFFTitleBar(this,
-                        CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_3000_FONT),
-                        CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_3018_CHARSET));
+                        CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_3000_FONT),
+                        CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_3018_CHARSET));
 
                     m_frmFFTitleBar.Show();
                 }
@@ -655,8 +655,8 @@ namespace PrinterCalibration
 
             // 起動モードによるフォント変更
             m_frmChild.ChangeAllFont(m_frmChild,
-                CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_3000_FONT),
-                CSingleton.Msg.GetMessage((int)CMsgIniDef.MsgID.ID_3018_CHARSET));
+                CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_3000_FONT),
+                CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_3018_CHARSET));
         }
 
         /// <summary>
