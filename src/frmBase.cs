@@ -86,9 +86,8 @@ namespace PrinterCalibration
             get
             {
                 CreateParams cParams = base.CreateParams;
-                // Keeps every class style from the base and only adds the 0x200 bit; the OR with 0
-                // changes nothing.
-                cParams.ClassStyle = cParams.ClassStyle | 0 | 0x200;
+                // Keeps every class style from the base and only adds the 0x200 bit.
+                cParams.ClassStyle = cParams.ClassStyle | 0x200;
 
                 return cParams;
             }
