@@ -195,7 +195,7 @@ namespace PrinterCalibration
             lfg.lfCharSet = charset;                // キャラクタセット指定
             lfg.lfFaceName = fontName;              // フォント名
 
-            return new Font(lfg.lfFaceName, Math.Abs(lfg.lfHeight), lfg.lfWeight >= 700 ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel, lfg.lfCharSet);
+            return new Font(lfg.lfFaceName, Math.Abs(lfg.lfHeight), lfg.lfWeight >= FW_BOLD ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel, lfg.lfCharSet);
         }
 
         private PointF GetPointF()

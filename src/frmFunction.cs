@@ -205,7 +205,7 @@ namespace PrinterCalibration
         {
             // The system-menu close command disposes the form in the same way as btnReturn. The
             // message is still passed on to the base class afterwards.
-            IntPtr SC_CLOSE = new System.IntPtr(0xF060);
+            IntPtr SC_CLOSE = new System.IntPtr(frmFFTitleBar.SC_CLOSE);
             if (m.Msg == frmFFTitleBar.WM_SYSCOMMAND) {
                 if (m.WParam == SC_CLOSE) {
                     base.Dispose();

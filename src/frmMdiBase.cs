@@ -838,10 +838,9 @@ namespace PrinterCalibration
                     GetWindowThreadProcessId(hWnd, out processId);
                     if (Process.GetCurrentProcess().Id == processId) {	// プロセスIDを比較
                         if (this.Text != cn.ToString()) {	// フォームタイトルと違う場合
-                            IntPtr SC_CLOSE = new IntPtr(0xF060);
                             // SendMessage is synchronous, so each window handles the close before
                             // enumeration continues. Returning 1 keeps the enumeration going.
-                            SendMessage(hWnd, WM_SYSCOMMAND, SC_CLOSE, IntPtr.Zero);
+                            SendMessage(hWnd, WM_SYSCOMMAND, new IntPtr(SC_CLOSE), IntPtr.Zero);
                         }
                     }
                 }

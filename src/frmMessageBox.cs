@@ -582,10 +582,10 @@ namespace PrinterCalibration
         {
             // Matches WM_SYSCOMMAND with exactly SC_CLOSE, the same values frmFFTitleBar defines.
             // The message is still passed on to the base.
-            IntPtr SC_CLOSE = new IntPtr(61536);
+            IntPtr SC_CLOSE = new IntPtr(frmFFTitleBar.SC_CLOSE);
 
             // 閉じるボタン押下後のメッセージ
-            if (m.Msg == 0x112 && m.WParam == SC_CLOSE)
+            if (m.Msg == frmFFTitleBar.WM_SYSCOMMAND && m.WParam == SC_CLOSE)
             {
                 this.Dispose();
             }
