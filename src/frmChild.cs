@@ -68,7 +68,7 @@ namespace PrinterCalibration
                     CMsgDialog.ShowErrDialog(this, errID, CMsgDialog.Level.Attention, CMsgDialog.DispBtn.OK, arg);
                     break;
                 case 1004:
-                    CMsgDialog.ShowErrDialog(this, CMsgIniDef.ErrorID.ERR_2503_SET_SHEETPAPER, CMsgDialog.Level.Attention, CMsgDialog.DispBtn.OK, "8x10in.");
+                    CMsgDialog.ShowErrDialog(this, CMsgIniDef.ErrorID.ERR_2503_SET_SHEETPAPER, CMsgDialog.Level.Attention, CMsgDialog.DispBtn.OK, CMsgIniDef.PAPER_NAME_8x10);
                     break;
                 case 1005:
                     CMsgDialog.ShowErrDialog(this, CMsgIniDef.ErrorID.ERR_2449_SURFACE_MISMATCHING, CMsgDialog.Level.Attention, CMsgDialog.DispBtn.OK, paper);
@@ -101,15 +101,15 @@ namespace PrinterCalibration
             // the same holds whenever the warning limit is at least the verify limit.
             if (deltaE2k <= settingWarnDeltaE)
             {
-                return 1;
+                return (int)CModuleDef.VerifyResult.OK;
             }
             else if (deltaE2k <= settingDeltaE)
             {
-                return 2;
+                return (int)CModuleDef.VerifyResult.WARNING;
             }
             else
             {
-                return 0;
+                return (int)CModuleDef.VerifyResult.NG;
             }
         }
 
