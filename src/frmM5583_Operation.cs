@@ -1005,7 +1005,7 @@ namespace PrinterCalibration
             int status = 0;
             m_CCalibStDatOL.GetStatus(index, out status);
 
-            // The verify print time is used only when the status equals VerifyChartPrinted. Every
+            // The verify print time is used only when the status equals DryingVerify. Every
             // other status measures from the correction print time.
             int chartTypeNo = (int)CModuleDef.Chart.Correct;
             if (status == (int)CModuleDef.Status.DryingVerify)
@@ -1183,7 +1183,7 @@ namespace PrinterCalibration
                 CMsgDialog.CloseDialog();
 
                 // These defaults hold when the dialog returns anything other than No, Yes or OK:
-                // nothing is reflected, and the status becomes CorrectAndVerifyChartColorimetry.
+                // nothing is reflected, and the status becomes WaitingVerify.
                 int reflectType = (int)CCorrectValueCreation.ReflectType.NoRefrect;
                 int nextStatus = (int)CModuleDef.Status.WaitingVerify;
                 DialogResult ret = this.ShowVerifyResultDialog(result);
@@ -1924,8 +1924,8 @@ namespace PrinterCalibration
 
         /// <summary>
         /// In on-site mode the rules are ranges rather than thresholds, so steps can be repeated.
-        /// Print correct is allowed up to Correction, colorimetry correct from 2 up to Correction,
-        /// and create only at exactly Correction.
+        /// Print correct is allowed up to WaitingCreateCorrect, colorimetry correct from 2 up to
+        /// WaitingCreateCorrect, and create only at exactly WaitingCreateCorrect.
         /// </summary>
         private bool IsButtonEnabledForOnSite(int calibStatus, int btnIndex)
         {
@@ -1961,8 +1961,8 @@ namespace PrinterCalibration
                     break;
 
                 case (int)ButtonID.ColorimetryVerify:
-                    // Colorimetry verify is enabled below 4 or above VerifyChartPrinted, which
-                    // leaves out the statuses from 4 to VerifyChartPrinted.
+                    // Colorimetry verify is enabled below 4 or above DryingVerify, which leaves out
+                    // the statuses from 4 to DryingVerify.
                     if ((4 > calibStatus) || (calibStatus > (int)CModuleDef.Status.DryingVerify))
                     {
                         isEnabled = true;
@@ -1970,8 +1970,8 @@ namespace PrinterCalibration
                     break;
 
                 case (int)ButtonID.Verify:
-                    // Verify is enabled below 4 or above VerifyChartColorimentry, which leaves out
-                    // the statuses from 4 to VerifyChartColorimentry.
+                    // Verify is enabled below 4 or above WaitingColorimetryVerify, which leaves out
+                    // the statuses from 4 to WaitingColorimetryVerify.
                     if ((4 > calibStatus) || (calibStatus > (int)CModuleDef.Status.WaitingColorimetryVerify))
                     {
                         isEnabled = true;
@@ -2045,7 +2045,7 @@ namespace PrinterCalibration
         private DialogResult ShowVerifyResultDialog(int verifyResult)
         {
             // Factory mode always answers Yes, so the result is reflected offline and the status
-            // moves to Verification whatever the DeltaE outcome.
+            // moves to Complete whatever the DeltaE outcome.
             if (CSingleton.Inf.IsFactoryMode)
             {
                 string dE2k = "[NG]";
