@@ -875,7 +875,7 @@ namespace PrinterCalibration
             // the chart was printed 2 min 15 s ago, Seconds is 15, so the first tick comes after
             // 45000 ms and then every 60000 ms. If Seconds is 0, the first tick is after a full
             // 60000 ms.
-            int dueTime = (60 - this.GetRemainingTimeSpan(index).Seconds) * 1000;
+            int dueTime = (60 - this.GetElapsedTimeSpan(index).Seconds) * 1000;
             // The callback runs on a thread-pool thread, with the row index boxed as its state.
             // The slot is indexed by data row, so the array must be at least as long as the row
             // count built in Load. A timer still in the slot (a chart printed again while drying)
@@ -981,9 +981,7 @@ namespace PrinterCalibration
         /// <returns></returns>
         private int GetRemainingMinutes(int index)
         {
-            // Despite its name, GetRemainingTimeSpan returns the time elapsed since the print, not
-            // the time left.
-            TimeSpan passedTime = this.GetRemainingTimeSpan(index);
+            TimeSpan passedTime = this.GetElapsedTimeSpan(index);
             int type = 0;
             m_CCalibStDatOL.GetColorimeter(index, out type);
             // The remaining minutes are the drying time for the row's colorimeter type minus the
@@ -1000,7 +998,7 @@ namespace PrinterCalibration
         /// </summary>
         /// <param name="index"></param>
         /// <returns></returns>
-        private TimeSpan GetRemainingTimeSpan(int index)
+        private TimeSpan GetElapsedTimeSpan(int index)
         {
             int status = 0;
             m_CCalibStDatOL.GetStatus(index, out status);
