@@ -1109,13 +1109,13 @@ namespace PrinterCalibration
             // is why the row's type, and not the combo's, is passed to the transition.
             if (this.IsCorrespondColorimeter())
             {
-                int ueType = 0;
-                m_CCalibStDatOL.GetColorimeter(m_ListViewIndex, out ueType);
+                int colorimeterType = 0;
+                m_CCalibStDatOL.GetColorimeter(m_ListViewIndex, out colorimeterType);
                 CSingleton.Temp.IsUseEyeOneIO = ckEyeOneIO.Checked;
                 // The UV flag follows the row's recorded colorimeter, while the IO flag follows
                 // the check box.
-                CSingleton.Temp.IsUseEyeOneUV = (ueType == (int)CModuleDef.Colorimeter.EyeOneUV);
-                this.FormTransition(ButtonKey.Colorimetry, (CModuleDef.Chart)chartTypeNo, (CModuleDef.Colorimeter)ueType, m_CalibIndex);
+                CSingleton.Temp.IsUseEyeOneUV = (colorimeterType == (int)CModuleDef.Colorimeter.EyeOneUV);
+                this.FormTransition(ButtonKey.Colorimetry, (CModuleDef.Chart)chartTypeNo, (CModuleDef.Colorimeter)colorimeterType, m_CalibIndex);
             }
             else
             {
@@ -1356,8 +1356,8 @@ namespace PrinterCalibration
         /// </summary>
         private bool IsCorrespondColorimeter()
         {
-            int ueType = 0;
-            CCalibStatusDat.Error err = m_CCalibStDatOL.GetColorimeter(m_ListViewIndex, out ueType);
+            int colorimeterType = 0;
+            CCalibStatusDat.Error err = m_CCalibStDatOL.GetColorimeter(m_ListViewIndex, out colorimeterType);
             if (err != CCalibStatusDat.Error.OK)
             {
                 return false;
@@ -1365,7 +1365,7 @@ namespace PrinterCalibration
 
             // The row's recorded colorimeter must equal the one selected in the combo box. If the
             // row's value cannot be read, the check fails.
-            if (ueType != m_ColorimeterIndex)
+            if (colorimeterType != m_ColorimeterIndex)
             {
                 return false;
             }
