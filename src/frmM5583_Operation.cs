@@ -218,29 +218,29 @@ namespace PrinterCalibration
 
                 switch (status)
                 {
-                    case 0:
+                    case (int)CModuleDef.Status.WaitingPrintCorrect:
                         btnPrintLeft.PerformClick();
                         break;
 
-                    case 1:
-                    case 2:
+                    case (int)CModuleDef.Status.DryingCorrect:
+                    case (int)CModuleDef.Status.WaitingColorimetryCorrect:
                         btnColorimetryLeft.PerformClick();
                         break;
 
-                    case 3:
+                    case (int)CModuleDef.Status.WaitingCreateCorrect:
                         btnCreate.PerformClick();
                         break;
 
-                    case 4:
+                    case (int)CModuleDef.Status.WaitingPrintVerify:
                         btnPrintRight.PerformClick();
                         break;
 
-                    case 5:
-                    case 6:
+                    case (int)CModuleDef.Status.DryingVerify:
+                    case (int)CModuleDef.Status.WaitingColorimetryVerify:
                         btnColorimetryRight.PerformClick();
                         break;
 
-                    case 7:
+                    case (int)CModuleDef.Status.WaitingVerify:
                         btnVerify.PerformClick();
                         break;
                 }
@@ -335,22 +335,22 @@ namespace PrinterCalibration
             // 0.
             switch (tmpStatus)
             {
-                case 0:
-                    m_CCalibStDatOL.SetPrintedTime(index, 1, DateTime.Now);
+                case (int)CModuleDef.Status.WaitingPrintCorrect:
+                    m_CCalibStDatOL.SetPrintedTime(index, (int)CModuleDef.Chart.Correct, DateTime.Now);
                     break;
 
-                case 4:
-                    m_CCalibStDatOL.SetPrintedTime(index, 2, DateTime.Now);
+                case (int)CModuleDef.Status.WaitingPrintVerify:
+                    m_CCalibStDatOL.SetPrintedTime(index, (int)CModuleDef.Chart.Verify, DateTime.Now);
                     break;
 
-                case 7:
+                case (int)CModuleDef.Status.WaitingVerify:
                     m_CCalibStDatOL.SetVerifyResult(index, 1);
                     break;
 
-                case 8:
+                case (int)CModuleDef.Status.Complete:
                     m_CCalibStDatOL.DeleteVerifyResult(index);
-                    m_CCalibStDatOL.DeletePrintedTime(index, 1);
-                    m_CCalibStDatOL.DeletePrintedTime(index, 2);
+                    m_CCalibStDatOL.DeletePrintedTime(index, (int)CModuleDef.Chart.Correct);
+                    m_CCalibStDatOL.DeletePrintedTime(index, (int)CModuleDef.Chart.Verify);
                     tmpStatus = -1;     // 再加算処理で0になる
                     break;
             }
@@ -473,7 +473,7 @@ namespace PrinterCalibration
                 if (CMsgDialog.ShowErrDialog(this, CMsgIniDef.ErrorID.ERR_2500_PRINT_CONFIRMATION, CMsgDialog.Level.Attention, CMsgDialog.DispBtn.YesNo)
                     == System.Windows.Forms.DialogResult.Yes)
                 {
-                    this.Print(0, 1, m_ColorimeterIndex);
+                    this.Print(0, (int)CModuleDef.Chart.Correct, m_ColorimeterIndex);
                 }
             }
             catch (Exception ex)
@@ -501,7 +501,7 @@ namespace PrinterCalibration
                 this.GetCalibIndex();
                 this.ChangeEnabled(m_ListViewIndex, false);
 
-                if (this.ChartNoInputDlgProc(1))
+                if (this.ChartNoInputDlgProc((int)CModuleDef.Chart.Correct))
                 {
                     string logMsg = "Correct Chart Colorimetry Button Click, List = " + m_ListViewIndex + ", Colorimeter = " + m_ColorimeterIndex;
                     CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_INFO, logMsg);
@@ -573,7 +573,7 @@ namespace PrinterCalibration
                     {
                         int index = this.m_CalibIndex;
                         string name = this.GetPaperTypeName(m_CalibIndex);
-                        int type = 1; // 固定でcorrect
+                        int type = (int)CModuleDef.Chart.Correct; // 固定でcorrect
                         int colorimeter = m_ColorimeterIndex;
                         // The millisecond timestamp keeps the file names of successive uploads
                         // distinct.
@@ -626,7 +626,7 @@ namespace PrinterCalibration
             if (retError == CCommunication.Error.CreateSuccess)
             {
                 // 反映設定：しない(0)、オフライン(1)、オンライン(2)
-                int reflect_type = 0;
+                int reflect_type = (int)CCorrectValueCreation.ReflectType.NoRefrect;
                 // Only 0 (none) and 1 (offline) are ever chosen here; online reflect is used only
                 // from the verify button.
                 if ((CSingleton.Inf.VerifyEnabled == false) ||      // 現場校正なら自動的に反映
@@ -634,7 +634,7 @@ namespace PrinterCalibration
                     CSingleton.Inf.IsFactoryMode                    // 工場モードなら自動的に反映
                     )
                 {
-                    reflect_type = 1;   // オフライン自動
+                    reflect_type = (int)CCorrectValueCreation.ReflectType.OfflineReflect;   // オフライン自動
                 }
 
                 string logMsg = "ReflectType = " + reflect_type;
@@ -642,15 +642,15 @@ namespace PrinterCalibration
 
                 // Status 4 is passed so that ReflectCorrectValue also clears the verify result and
                 // the verify print time.
-                return this.ReflectCorrectValue(m_ColorimeterIndex, reflect_type, 4);
+                return this.ReflectCorrectValue(m_ColorimeterIndex, reflect_type, (int)CModuleDef.Status.WaitingPrintVerify);
             }
             else
             {
                 // If creation fails, the row goes back to status 2 and loses its verify result and
                 // verify print time. It is written and, outside factory mode, sent to the printer.
-                m_CCalibStDatOL.SetStatus(m_ListViewIndex, 2);  // 作成チャート測色済みに戻す
+                m_CCalibStDatOL.SetStatus(m_ListViewIndex, (int)CModuleDef.Status.WaitingColorimetryCorrect);  // 作成チャート測色済みに戻す
                 m_CCalibStDatOL.DeleteVerifyResult(m_ListViewIndex);
-                m_CCalibStDatOL.DeletePrintedTime(m_ListViewIndex, 2);
+                m_CCalibStDatOL.DeletePrintedTime(m_ListViewIndex, (int)CModuleDef.Chart.Verify);
                 // CalibStatus.dat書き込み
                 m_CCalibStDatOL.WriteCalibStatusDat();
                 if (!CSingleton.Inf.IsFactoryMode)
@@ -692,7 +692,7 @@ namespace PrinterCalibration
                 if (CMsgDialog.ShowErrDialog(this, CMsgIniDef.ErrorID.ERR_2500_PRINT_CONFIRMATION, CMsgDialog.Level.Attention, CMsgDialog.DispBtn.YesNo)
                     == System.Windows.Forms.DialogResult.Yes)
                 {
-                    this.Print(0, 2, m_ColorimeterIndex);
+                    this.Print(0, (int)CModuleDef.Chart.Verify, m_ColorimeterIndex);
                 }
             }
             catch (Exception ex)
@@ -777,11 +777,11 @@ namespace PrinterCalibration
             int index = m_ListViewIndex;
             // A verify chart moves the row to status 5, and a correction chart to status 1. A new
             // correction print also removes the verify print time.
-            int nextStatus = 5;
+            int nextStatus = (int)CModuleDef.Status.DryingVerify;
             if (chartTypeNo == (int)CModuleDef.Chart.Correct)
             {
-                nextStatus = 1;
-                m_CCalibStDatOL.DeletePrintedTime(index, 2);
+                nextStatus = (int)CModuleDef.Status.DryingCorrect;
+                m_CCalibStDatOL.DeletePrintedTime(index, (int)CModuleDef.Chart.Verify);
 
                 // 工場モードなら該当するCLBここで書き換え＆送信
                 if (CSingleton.Inf.IsFactoryMode)
@@ -921,13 +921,13 @@ namespace PrinterCalibration
             // Only statuses 1 and 5 are counted down. Any other status releases the timer, so
             // every row gets a timer at load, and rows that are not drying drop theirs on the
             // first tick.
-            if ((status == 1) || (status == 5))
+            if ((status == (int)CModuleDef.Status.DryingCorrect) || (status == (int)CModuleDef.Status.DryingVerify))
             {
                 int minutes = this.GetRemainingMinutes(index);
                 if (minutes > 0)
                 {
                     string remainingMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41618_DRYING_CORRECT);
-                    if (status == 5)
+                    if (status == (int)CModuleDef.Status.DryingVerify)
                     {
                         remainingMsg = CSingleton.Msg.GetMessage(CMsgIniDef.MsgID.ID_41622_DRYING_VERIFY);
                     }
@@ -1031,7 +1031,7 @@ namespace PrinterCalibration
                 this.GetCalibIndex();
                 this.ChangeEnabled(m_ListViewIndex, false);
                 
-                if (this.ChartNoInputDlgProc(2))
+                if (this.ChartNoInputDlgProc((int)CModuleDef.Chart.Verify))
                 {
                     string logMsg = "Verify Chart Colorimetry Button Click, List = " + m_ListViewIndex + ", Colorimeter = " + m_ColorimeterIndex;
                     CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_INFO, logMsg);
@@ -1310,10 +1310,10 @@ namespace PrinterCalibration
                 try
                 {
                     // 作成→検証スルーが有る場合を考慮
-                    if (nextStatusNo == 4)
+                    if (nextStatusNo == (int)CModuleDef.Status.WaitingPrintVerify)
                     {
                         m_CCalibStDatOL.DeleteVerifyResult(m_ListViewIndex);
-                        m_CCalibStDatOL.DeletePrintedTime(m_ListViewIndex, 2);
+                        m_CCalibStDatOL.DeletePrintedTime(m_ListViewIndex, (int)CModuleDef.Chart.Verify);
                     }
 
                     m_CCalibStDatOL.SetStatus(m_ListViewIndex, nextStatusNo);
@@ -1504,12 +1504,12 @@ namespace PrinterCalibration
             int ret = msgId;
             switch (CSingleton.Inf.BootMode)
             {
-                case 0:
-                case 1:
+                case (int)CModuleDef.BootMode.TALMEVEX:
+                case (int)CModuleDef.BootMode.BERG:
                     ret = msgId;
                     break;
 
-                case 2:
+                case (int)CModuleDef.BootMode.FF:
                     if (msgId == 41725)
                     {
                         ret = 41891;
@@ -1819,7 +1819,7 @@ namespace PrinterCalibration
                 // ColumnNoStatus is used here without the -1 shift. A value that does not parse,
                 // or lies outside 0 to 8, is treated as status 0.
                 calibStatus = Int32.Parse(this.m_CCalibStDatOL.GetData()[listViewIndex][m_CCalibStDatOL.ColumnNoStatus]);
-                if ((calibStatus < 0) || (calibStatus > 8))
+                if ((calibStatus < 0) || (calibStatus > (int)CModuleDef.Status.Complete))
                 {
                     calibStatus = 0;        // 未印刷の扱い
                 }
@@ -1931,14 +1931,14 @@ namespace PrinterCalibration
             switch (btnIndex)
             {
                 case (int)ButtonID.PrintCorrect:
-                    if ((0 <= calibStatus) && (calibStatus <= (int)CModuleDef.Status.WaitingCreateCorrect))       // OffLine反映以外
+                    if (((int)CModuleDef.Status.WaitingPrintCorrect <= calibStatus) && (calibStatus <= (int)CModuleDef.Status.WaitingCreateCorrect))       // OffLine反映以外
                     {
                         isEnabled = true;
                     }
                     break;
 
                 case (int)ButtonID.ColorimetryCorrect:
-                    if ((2 <= calibStatus) && (calibStatus <= (int)CModuleDef.Status.WaitingCreateCorrect))       // 補正用チャート印刷以上、OffLine反映以外
+                    if (((int)CModuleDef.Status.WaitingColorimetryCorrect <= calibStatus) && (calibStatus <= (int)CModuleDef.Status.WaitingCreateCorrect))       // 補正用チャート印刷以上、OffLine反映以外
                     {
                         isEnabled = true;
                     }
@@ -1952,7 +1952,7 @@ namespace PrinterCalibration
                     break;
 
                 case (int)ButtonID.PrintVerify:
-                    if ((0 <= calibStatus) && (calibStatus <= (int)CModuleDef.Status.Complete))
+                    if (((int)CModuleDef.Status.WaitingPrintCorrect <= calibStatus) && (calibStatus <= (int)CModuleDef.Status.Complete))
                     {
                         isEnabled = true;
                     }
@@ -1961,7 +1961,7 @@ namespace PrinterCalibration
                 case (int)ButtonID.ColorimetryVerify:
                     // Colorimetry verify is enabled below 4 or above DryingVerify, which leaves out
                     // the statuses from 4 to DryingVerify.
-                    if ((4 > calibStatus) || (calibStatus > (int)CModuleDef.Status.DryingVerify))
+                    if (((int)CModuleDef.Status.WaitingPrintVerify > calibStatus) || (calibStatus > (int)CModuleDef.Status.DryingVerify))
                     {
                         isEnabled = true;
                     }
@@ -1970,7 +1970,7 @@ namespace PrinterCalibration
                 case (int)ButtonID.Verify:
                     // Verify is enabled below 4 or above WaitingColorimetryVerify, which leaves out
                     // the statuses from 4 to WaitingColorimetryVerify.
-                    if ((4 > calibStatus) || (calibStatus > (int)CModuleDef.Status.WaitingColorimetryVerify))
+                    if (((int)CModuleDef.Status.WaitingPrintVerify > calibStatus) || (calibStatus > (int)CModuleDef.Status.WaitingColorimetryVerify))
                     {
                         isEnabled = true;
                     }
