@@ -530,7 +530,7 @@ namespace PrinterCalibration
 					}
 
 					// Reflect
-					retVal = CSingleton.Com.ReflectCorrectValue(Index, Colorim, 1);
+					retVal = CSingleton.Com.ReflectCorrectValue(Index, Colorim, (int)CCorrectValueCreation.ReflectType.OfflineReflect);
 					if(retVal != CCommunication.Error.ReflectSuccess)
 					{
 						Err = Error.ReflectFailure;
@@ -543,7 +543,7 @@ namespace PrinterCalibration
 					{
 						// 引数を取得
 						string name = m_DataInfoXml.GetValueDataInfoArea(CEZiSRCxml.DataInfoID.CalibIndexName);
-						int type = 1;
+						int type = (int)CModuleDef.Chart.Correct;
 
 						// Applicationアップロード
 						CEZiSFileIO eziSfileIO = new CEZiSFileIO();
@@ -1199,13 +1199,13 @@ namespace PrinterCalibration
 			btnRead.Enabled = false;
 
 			// グリッドビュー初期化
-			lstvHistory.Columns.Insert(0, CSingleton.Msg.GetMessage(42828));
-			lstvHistory.Columns.Insert(1, CSingleton.Msg.GetMessage(3533));
-			lstvHistory.Columns.Insert(2, CSingleton.Msg.GetMessage(2255));
-			lstvHistory.Columns.Insert(3, CSingleton.Msg.GetMessage(42821));
-			lstvHistory.Columns.Insert(4, CSingleton.Msg.GetMessage(4292));
-			lstvHistory.Columns.Insert(5, CSingleton.Msg.GetMessage(40838));
-			lstvHistory.Columns.Insert(6, CSingleton.Msg.GetMessage(42895));
+			lstvHistory.Columns.Insert((int)Column.ChartNo, CSingleton.Msg.GetMessage(42828));
+			lstvHistory.Columns.Insert((int)Column.DateTime, CSingleton.Msg.GetMessage(3533));
+			lstvHistory.Columns.Insert((int)Column.ChartKind, CSingleton.Msg.GetMessage(2255));
+			lstvHistory.Columns.Insert((int)Column.Result, CSingleton.Msg.GetMessage(42821));
+			lstvHistory.Columns.Insert((int)Column.CorrectData, CSingleton.Msg.GetMessage(4292));
+			lstvHistory.Columns.Insert((int)Column.Reflected, CSingleton.Msg.GetMessage(40838));
+			lstvHistory.Columns.Insert((int)Column.Location, CSingleton.Msg.GetMessage(42895));
 			lstvHistory.AutoResizeColumns(ColumnHeaderAutoResizeStyle.HeaderSize);
 
 			// Cell 0 holds the cartridge name and cell 1 its date.
@@ -1238,7 +1238,7 @@ namespace PrinterCalibration
 		/// <returns>最終アップロード日時</returns>
 		private DateTime GetLastUploadDateTimeInUploadMode()
 		{
-			CPathManager PathMgr = new CPathManager(100, CSingleton.Inf.SerialNo);
+			CPathManager PathMgr = new CPathManager(CModuleDef.MODE_EZiS_UPLOAD, CSingleton.Inf.SerialNo);
 			CIni Ini = new CIni();
 			Ini.SetIniFilePath(PathMgr.ModuleIniPath);
 
@@ -1248,7 +1248,7 @@ namespace PrinterCalibration
 			// expected text is 14 digits with no separators.
 			DateTime.TryParseExact(
 					Ini.GetIniString(CSingleton.Inf.SerialNo, "LastUploadDateTime"),
-					"yyyyMMddHHmmss",
+					CModuleStateInfo.DateFormat,
 					null,
 					DateTimeStyles.None,
 					out LastTime);
