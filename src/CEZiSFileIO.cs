@@ -57,7 +57,7 @@ namespace PrinterCalibration
 
                 // cmdLine
                 string cmdLine = string.Empty;
-                cmdLine += CEnumLinkTextAttribute.GetText(CStartUpParameter.SW.MODE) + "=" + (CSingleton.Inf.BootMode + 10) + ' ';
+                cmdLine += CEnumLinkTextAttribute.GetText(CStartUpParameter.SW.MODE) + "=" + (CSingleton.Inf.BootMode + CModuleDef.MODE_EZiS) + ' ';
                 cmdLine += CEnumLinkTextAttribute.GetText(CStartUpParameter.SW.PRINTER) + "=" + CSingleton.Inf.PrinterName + ' ';
                 cmdLine += CEnumLinkTextAttribute.GetText(CStartUpParameter.SW.PRINTER_SHORT) + "=" + CSingleton.Inf.PrinterShortName + ' ';
                 cmdLine += CEnumLinkTextAttribute.GetText(CStartUpParameter.SW.SERIALNO) + "=" + CSingleton.Inf.SerialNo + ' ';
@@ -374,10 +374,9 @@ namespace PrinterCalibration
                         continue;	// skip.
                     }
 
-                    const int C_25134 = 25134;
                     int index25134 = Array.FindIndex<string>(
                         calibStatusDatOL.HeaderData,
-                        delegate(string id) { return id == C_25134.ToString(); });					// 印刷定義名を取出したい
+                        delegate(string id) { return id == ((int)CMsgIniDef.MsgID.ID_25134_PAPER_TYPE).ToString(); });					// 印刷定義名を取出したい
 
                     int msgID = int.Parse(calibStatusDatOL.GetData(index)[index25134]);
 
