@@ -274,7 +274,7 @@ namespace PrinterCalibration
             if (attribute == "command_line")
             {
                 // Cut to at most 256 characters.
-                tbl.Rows[0][attribute] = value.Substring(0, Math.Min(256, value.Length));
+                tbl.Rows[0][attribute] = value.Substring(0, Math.Min(CXmlDef.MAX_ATT_DATA_LENGTH, value.Length));
             }
             else
             {
