@@ -76,19 +76,19 @@ namespace PrinterCalibration
             {
                 case LEVEL.LOG_FATAL:
                     // Every level passes 2 as the third argument.
-                    mi.Invoke(m_cnkclogcommon, new object[] { ((int)ZENROTIX.COMMON.LOG.CNkcLogCommonBase.LOG_LEVEL_ID.FATAL), message, (int)2 });
+                    mi.Invoke(m_cnkclogcommon, new object[] { ((int)ZENROTIX.COMMON.LOG.CNkcLogCommonBase.LOG_LEVEL_ID.FATAL), message, 2 });
                     break;
 
                 case LEVEL.LOG_WARN:
-                    mi.Invoke(m_cnkclogcommon, new object[] { ((int)ZENROTIX.COMMON.LOG.CNkcLogCommonBase.LOG_LEVEL_ID.WARN), message, (int)2 });
+                    mi.Invoke(m_cnkclogcommon, new object[] { ((int)ZENROTIX.COMMON.LOG.CNkcLogCommonBase.LOG_LEVEL_ID.WARN), message, 2 });
                     break;
 
                 case LEVEL.LOG_INFO:
-                    mi.Invoke(m_cnkclogcommon, new object[] { ((int)ZENROTIX.COMMON.LOG.CNkcLogCommonBase.LOG_LEVEL_ID.INFO), message, (int)2 });
+                    mi.Invoke(m_cnkclogcommon, new object[] { ((int)ZENROTIX.COMMON.LOG.CNkcLogCommonBase.LOG_LEVEL_ID.INFO), message, 2 });
                     break;
 
                 case LEVEL.LOG_DEBUG:
-                    mi.Invoke(m_cnkclogcommon, new object[] { ((int)ZENROTIX.COMMON.LOG.CNkcLogCommonBase.LOG_LEVEL_ID.DEBUG), message, (int)2 });
+                    mi.Invoke(m_cnkclogcommon, new object[] { ((int)ZENROTIX.COMMON.LOG.CNkcLogCommonBase.LOG_LEVEL_ID.DEBUG), message, 2 });
                     break;
             }
         }
