@@ -221,7 +221,7 @@ namespace PrinterCalibration
             /// <summary>補正値更新結果</summary>
             ID_42821_RESULT = 42821,
             /// <summary>復元完了</summary>
-            ID_42823_REVERT_COMPLETED = 42822,
+            ID_42822_REVERT_COMPLETED = 42822,
             /// <summary>検証履歴</summary>
             ID_42823_HISTORY = 42823,
             /// <summary>検証履歴印字</summary>

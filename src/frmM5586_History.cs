@@ -386,7 +386,7 @@ namespace PrinterCalibration
 						// 正常終了メッセージ
 						CMsgDialog.CloseDialog();
 						CMsgDialog.ShowDialog(this, 
-							CMsgIniDef.MsgID.ID_42823_REVERT_COMPLETED,
+							CMsgIniDef.MsgID.ID_42822_REVERT_COMPLETED,
 							3000);
 					}
 					// 異常終了
