@@ -204,14 +204,14 @@ namespace PrinterCalibration
         {
             // Returns true if any IDENTIFIER value is missing or empty. The CALIB sections are not
             // checked.
-            bool flag = false;
+            bool isError = false;
 
-            flag |= string.IsNullOrEmpty(GetPrinterName());
-            flag |= string.IsNullOrEmpty(GetSerialNo());
-            flag |= string.IsNullOrEmpty(GetColorimeterName());
-            flag |= string.IsNullOrEmpty(GetFileVersion());
+            isError |= string.IsNullOrEmpty(GetPrinterName());
+            isError |= string.IsNullOrEmpty(GetSerialNo());
+            isError |= string.IsNullOrEmpty(GetColorimeterName());
+            isError |= string.IsNullOrEmpty(GetFileVersion());
 
-            return flag;
+            return isError;
         }
 
         public enum Error
