@@ -126,7 +126,6 @@ namespace PrinterCalibration
             bool ret = true;
             CIni ini = new CIni();
             ini.SetIniFilePath(m_ClbDatPath);
-            new CPathManager.FolderName(0, serialNo);
 
             ret &= ini.SetIniString("IDENTIFIER", "PRT", printerName);
             ret &= ini.SetIniString("IDENTIFIER", "SN", serialNo);
