@@ -264,12 +264,12 @@ namespace PrinterCalibration
                 string log = string.Empty;
                 try {
                     switch (nMsg) {
-                        case 1:                            
+                        case (int)CControl_EyeOne.NotifyMsg.GetData:
                             // For message 1, nType carries the patch number. log stays empty, so
                             // normal updates write nothing to the log.
                             ViewUpdate(nType);
                             break;
-                        case 2:                  //OffLine
+                        case (int)CControl_EyeOne.NotifyMsg.Offline:
                             log = "<" + DeviceTypeName + "> Colorimeter OffLine. Shown[" + m_isFormShown.ToString() + "]";
                             if (!m_isFormShown) {
                                 // Before the form is shown, going offline only sets a flag and the
@@ -285,7 +285,7 @@ namespace PrinterCalibration
                                 ColorimeterOffLine();
                             }
                             break;
-                        case 3:           //Error Occured
+                        case (int)CControl_EyeOne.NotifyMsg.Error:
                             log = "<" + DeviceTypeName + "> Error : 0x" + nType.ToString("X");
                             break;
                         default:                                                        //unknown msg

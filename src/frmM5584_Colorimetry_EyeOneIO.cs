@@ -293,7 +293,7 @@ namespace PrinterCalibration
 				{
 					switch (nMsg)
 					{
-						case 0:
+						case (int)CControl_EyeOneIO.NotifyMsg.Offline:
 							LogText = "<Eye-One IO> Colorimeter OffLine. Shown[" + m_isFormShown + "]";
 							// Before the form has been shown there is no window to own the error
 							// dialog. Only the cancel flag is recorded here, and the Shown handler
@@ -310,7 +310,7 @@ namespace PrinterCalibration
 							OffLineCancel();
 							break;
 
-						case 0xFFFF:
+						case (int)CControl_EyeOneIO.NotifyMsg.Error:
 							LogText = "<Eye-One IO> Error : 0x" + nType.ToString("X");
 							break;
 
