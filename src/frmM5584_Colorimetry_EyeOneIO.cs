@@ -364,11 +364,11 @@ namespace PrinterCalibration
 				DialogResult result = DialogResult.No;
 				switch (ChartTypeNo)
 				{
-					case 1:
+					case (int)CModuleDef.Chart.Correct:
 						result = CMsgDialog.ShowErrDialog(this, CMsgIniDef.ErrorID.ERR_2416_END_COLORIMETRY_CORRECT, CMsgDialog.Level.Attention, CMsgDialog.DispBtn.YesNo);
 						break;
 
-					case 2:
+					case (int)CModuleDef.Chart.Verify:
 						result = CMsgDialog.ShowErrDialog(this, CMsgIniDef.ErrorID.ERR_2437_END_COLORIMETRY_VERIFY, CMsgDialog.Level.Attention, CMsgDialog.DispBtn.YesNo);
 						break;
 				}
