@@ -974,11 +974,11 @@ namespace PrinterCalibration
 					var dispData = dispDataArray[i * patchNum + j];
 
 					// パッチ描画開始位置を計算
-					int x = j * 25 + left;
+					int x = j * CPatch.PATCH_WIDTH + left;
 					// Patches sit 25 px apart horizontally and 30 px plus spacing vertically. With
 					// j = 2, left = 10, i = 1, spacing = 5 and top = 20, the patch is drawn at
 					// (60, 55).
-					int y = i * (30 + spacing) + top;
+					int y = i * (CPatch.PATCH_HEIGHT + spacing) + top;
 
 					// パッチ描画
 					patch.DrawPatch(dispData.type, dispData.rgb.R, dispData.rgb.G, dispData.rgb.B, x, y);

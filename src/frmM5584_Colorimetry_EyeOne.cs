@@ -62,7 +62,7 @@ namespace PrinterCalibration
             // Each line takes a 30 px patch row plus SPACING. Example: a 400 px region with 5
             // lines leaves 100 px, so the lines are centred. With 8 lines it leaves -80 px, and
             // SPACING becomes 400/8 - 30 = 20.
-            int patchHeight = regionHeight - patchLine * (30 + SPACING); // パッチ描画エリアの残り空間
+            int patchHeight = regionHeight - patchLine * (CPatch.PATCH_HEIGHT + SPACING); // パッチ描画エリアの残り空間
 
             if (patchHeight > 0) // パッチ描画間隔に余裕がある場合：パッチ上下に表示
             {
@@ -72,7 +72,7 @@ namespace PrinterCalibration
             else // パッチ描画エリアからはみ出す場合
             {
                 // パッチ間隔を再計算
-                SPACING = (regionHeight / patchLine) - 30;
+                SPACING = (regionHeight / patchLine) - CPatch.PATCH_HEIGHT;
 
                 // パッチY位置を上部へ変更
                 PATCH_Y = regionTop + SPACING / 2;
@@ -127,13 +127,13 @@ namespace PrinterCalibration
 
             // パッチ線枠左上の位置座標
             rect.X = m_radBtnPatchLineNo[line].Location.X - SPACING / 2;
-            rect.Y = PATCH_Y + line * (30 + SPACING) - SPACING / 2;
+            rect.Y = PATCH_Y + line * (CPatch.PATCH_HEIGHT + SPACING) - SPACING / 2;
 
             // パッチ線枠の横幅
-            rect.Width = PATCH_X - m_radBtnPatchLineNo[line].Location.X + 25 * GetPatchInfo(PatchInfo.PatchNum) + SPACING;
+            rect.Width = PATCH_X - m_radBtnPatchLineNo[line].Location.X + CPatch.PATCH_WIDTH * GetPatchInfo(PatchInfo.PatchNum) + SPACING;
 
             // パッチ線枠の縦幅
-            rect.Height = 30 + SPACING;
+            rect.Height = CPatch.PATCH_HEIGHT + SPACING;
 
             // パッチ線枠を四角く描画する
             g.DrawRectangle(pen, rect);
@@ -366,7 +366,7 @@ namespace PrinterCalibration
                 int x = PATCH_X - m_radBtnPatchLineNo[index].Size.Width - 45;
                 // Each button sits 45 px left of the patches and is centred on its 30 px row: (30
                 // - 26) / 2 = 2. Example: PATCH_Y 200, SPACING 30, index 1 gives y = 262.
-                int y = PATCH_Y + index * (30 + SPACING) + ((30 - m_radBtnPatchLineNo[index].Size.Height) / 2);
+                int y = PATCH_Y + index * (CPatch.PATCH_HEIGHT + SPACING) + ((CPatch.PATCH_HEIGHT - m_radBtnPatchLineNo[index].Size.Height) / 2);
                 m_radBtnPatchLineNo[index].Location = new Point(x, y);
             }
             this.Controls.AddRange(m_radBtnPatchLineNo);
