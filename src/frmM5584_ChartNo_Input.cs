@@ -113,8 +113,8 @@ namespace PrinterCalibration
             // A system close command (WM_SYSCOMMAND with SC_CLOSE) disposes the dialog without
             // going through btnCancel_Click. No cancel is logged, and DialogResult is not set
             // here.
-            IntPtr intCloseCommand = new IntPtr(0xF060);
-            if (m.Msg == 0x112 && m.WParam == intCloseCommand)
+            IntPtr intCloseCommand = new IntPtr(frmFFTitleBar.SC_CLOSE);
+            if (m.Msg == frmFFTitleBar.WM_SYSCOMMAND && m.WParam == intCloseCommand)
             {
                 this.Dispose();
             }
