@@ -263,19 +263,19 @@ namespace PrinterCalibration
                             // A status of "0" means the wait goes on until Res_PrintEnd, so a
                             // successful print request returns only when printing ends. Any other
                             // status ends the wait at this reply, with the message ID appended.
-                            if ((log.Split('\t')[0]) == "0")
+                            if ((log.Split(Separator)[0]) == "0")
                             {
                                 this.m_BreakCode = (uint)IpcReceiveMsgID.Res_PrintEnd;
                             }
                             else
                             {
                                 this.m_BreakCode = this.m_SendMsgID + 1;
-                                log += '\t' + rxData.messageID.ToString("X");
+                                log += Separator + rxData.messageID.ToString("X");
                             }
                             break;
                         case (uint)IpcReceiveMsgID.Res_PrintEnd:
                             // Res_PrintEnd leaves m_BreakCode unchanged.
-                            log += '\t' + rxData.messageID.ToString("X");
+                            log += Separator + rxData.messageID.ToString("X");
                             break;
                         case (uint)IpcReceiveMsgID.OffLine:
                             // OffLine uses 0xFFFF as its break code, the same value as the initial

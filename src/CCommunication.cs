@@ -192,11 +192,11 @@ namespace PrinterCalibration
             // cut off. For example, with work folder "C:\Work", the path "C:\Work\sub\x.dat" is
             // sent as "\sub\x.dat". Only the length is used and the prefix is not compared. A path
             // shorter than the work folder path throws ArgumentOutOfRangeException.
-            String commandLine = "/SRC=" + filePath + '\t' + "/DST=" + filePath.Substring(m_CPathMgr.WorkFolderPath.Length);
+            String commandLine = CCBMIpc.SW_Source + filePath + CCBMIpc.Separator + CCBMIpc.SW_Destination + filePath.Substring(m_CPathMgr.WorkFolderPath.Length);
             if (type == TransferType.Receive)
             {
                 sendMsgId = CCBMIpc.IpcSendMsgID.ReceiveFile;
-                commandLine = "/SRC=" + filePath.Substring(m_CPathMgr.WorkFolderPath.Length) + '\t' + "/DST=" + filePath;
+                commandLine = CCBMIpc.SW_Source + filePath.Substring(m_CPathMgr.WorkFolderPath.Length) + CCBMIpc.Separator + CCBMIpc.SW_Destination + filePath;
             }
 
             String ipcReply;
@@ -239,7 +239,7 @@ namespace PrinterCalibration
             {
                 ipcResult = m_CNkcIpc.SyncCommunication(
                     CCBMIpc.IpcSendMsgID.SendAllFile,
-                    "/F=" + lhaPath,
+                    CCBMIpc.SW_File + lhaPath,
                     out ipcReply,
                     90000);
             }
@@ -280,7 +280,7 @@ namespace PrinterCalibration
             // receive leaves the existing folder contents as they were.
             CCBMIpc.Error ipcResult = m_CNkcIpc.SyncCommunication(
                 CCBMIpc.IpcSendMsgID.ReceiveAllFile,
-                "/F=" + lhaPath,
+                CCBMIpc.SW_File + lhaPath,
                 out ipcReply,
                 90000);
 
@@ -399,14 +399,14 @@ namespace PrinterCalibration
         {
             // /CHT is sent as ChartType minus one, so ChartType 1 goes out as 0. /TMP and /HUM are
             // always sent with empty values.
-            String ipcCommandLine = "/CI=" + request.CalibIndex.ToString() + '\t' +
-                                    "/CHT=" + (request.ChartType - 1).ToString() + '\t' +
-                                    "/N=" + m_CPathMgr.Folder.GetColorimeterFolderName(request.ColorimeterType) + '\t' +
-                                    "/CV=" + request.RefValueType.ToString() + '\t' +
-                                    "/TMP=" + '\t' +
-                                    "/HUM=" + '\t' +
-                                    "/AID=" + request.AccountId + '\t' +
-                                    "/SID=" + request.StoreId;
+            String ipcCommandLine = CCBMIpc.SW_CalibIndex + request.CalibIndex.ToString() + CCBMIpc.Separator +
+                                    CCBMIpc.SW_Chart + (request.ChartType - 1).ToString() + CCBMIpc.Separator +
+                                    CCBMIpc.SW_Colorimeter + m_CPathMgr.Folder.GetColorimeterFolderName(request.ColorimeterType) + CCBMIpc.Separator +
+                                    CCBMIpc.SW_CorrectionValue + request.RefValueType.ToString() + CCBMIpc.Separator +
+                                    CCBMIpc.SW_Temperature + CCBMIpc.Separator +
+                                    CCBMIpc.SW_Humidity + CCBMIpc.Separator +
+                                    CCBMIpc.SW_AccountID + request.AccountId + CCBMIpc.Separator +
+                                    CCBMIpc.SW_StoreID + request.StoreId;
             String ipcReply;
             CCBMIpc.Error ipcResult = m_CNkcIpc.SyncCommunication(
                 CCBMIpc.IpcSendMsgID.PrintChart,
@@ -460,9 +460,9 @@ namespace PrinterCalibration
         public CCommunication.Error CreateCorrectValue(int calibIndex, int colorimeterType, String chartNo)
         {
             String col = m_CPathMgr.Folder.GetColorimeterFolderName(colorimeterType);
-            String ipcCommandLine = "/CI=" + calibIndex.ToString() + '\t' +
-                                    "/N=" + col + '\t' +
-                                    "/CNO=" + chartNo;
+            String ipcCommandLine = CCBMIpc.SW_CalibIndex + calibIndex.ToString() + CCBMIpc.Separator +
+                                    CCBMIpc.SW_Colorimeter + col + CCBMIpc.Separator +
+                                    CCBMIpc.SW_ChartNo + chartNo;
 
             String ipcReply;
             CCBMIpc.Error ipcResult = m_CNkcIpc.SyncCommunication(
@@ -494,9 +494,9 @@ namespace PrinterCalibration
         public CCommunication.Error ReflectCorrectValue(int calibIndex, int colorimeterType, int reflectType)
         {
             String colorimeterFolder = m_CPathMgr.Folder.GetColorimeterFolderName(colorimeterType);
-            String ipcCommandLine = "/CI=" + calibIndex.ToString() + '\t' +
-                                    "/N=" + colorimeterFolder + '\t' +
-                                    "/RFL=" + reflectType;
+            String ipcCommandLine = CCBMIpc.SW_CalibIndex + calibIndex.ToString() + CCBMIpc.Separator +
+                                    CCBMIpc.SW_Colorimeter + colorimeterFolder + CCBMIpc.Separator +
+                                    CCBMIpc.SW_Reflect + reflectType;
 
             String ipcReply;
             CCBMIpc.Error ipcResult = m_CNkcIpc.SyncCommunication(
@@ -526,7 +526,7 @@ namespace PrinterCalibration
         /// <returns>処理結果</returns>
         public bool IsRevertEnabled(int calibIndex, out String chartNo)
         {
-            String ipcCommandLine = "/CI=" + calibIndex.ToString();
+            String ipcCommandLine = CCBMIpc.SW_CalibIndex + calibIndex.ToString();
 
             String ipcReply;
             CCBMIpc.Error ipcResult = m_CNkcIpc.SyncCommunication(
@@ -536,7 +536,7 @@ namespace PrinterCalibration
 
             // Split always yields at least one element, so param[0] exists even for an empty
             // reply.
-            String[] param = ipcReply.Split('\t');
+            String[] param = ipcReply.Split(CCBMIpc.Separator);
 
             // Reply layout is status, revertable flag, chart number. Missing fields default to
             // empty, so a bare "0" reply returns false with an empty chartNo. Only a flag of
@@ -567,7 +567,7 @@ namespace PrinterCalibration
         /// <returns><see cref="CCommunication.Error"/></returns>
         public CCommunication.Error RevertCorrectValue(int calibIndex, out String chartNo)
         {
-            String ipcCommandLine = "/CI=" + calibIndex.ToString();
+            String ipcCommandLine = CCBMIpc.SW_CalibIndex + calibIndex.ToString();
  
             String ipcReply;
             CCBMIpc.Error ipcResult = m_CNkcIpc.SyncCommunication(
@@ -577,7 +577,7 @@ namespace PrinterCalibration
 
             // Reply layout is status, then chart number. The chart number is empty when the reply
             // has no second field.
-            String[] param = ipcReply.Split('\t');
+            String[] param = ipcReply.Split(CCBMIpc.Separator);
 
             if ((ipcResult == CCBMIpc.Error.OK) && (param[0] == "0"))
             {
@@ -624,7 +624,7 @@ namespace PrinterCalibration
         /// <returns><see cref="CCommunication.Error"/></returns>
         public CCommunication.Error SendPosition(int left, int top)
         {
-            String commandLine = "/LEFT=" + left.ToString() + '\t' + "/TOP=" + top.ToString();
+            String commandLine = CCBMIpc.SW_Left + left.ToString() + CCBMIpc.Separator + CCBMIpc.SW_Top + top.ToString();
 
             CCBMIpc.Error ipcResult = m_CNkcIpc.AsyncCommunication(
                 CCBMIpc.IpcSendMsgID.SendPosition,
@@ -654,7 +654,7 @@ namespace PrinterCalibration
             CCommunication.PrintChartReply stReply = new CCommunication.PrintChartReply();
             // With a single field, the first and last fields are the same string. For example, the
             // reply "0" gives status 0 and Result 0.
-            String[] replyData = reply.Split('\t');
+            String[] replyData = reply.Split(CCBMIpc.Separator);
             
             int status = 0;
             // The last field is read as hexadecimal. The text "1002" gives 4098, and unparsable
