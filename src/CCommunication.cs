@@ -674,7 +674,7 @@ namespace PrinterCalibration
             
             // Paper width and unit come only from a reply whose status is 4098. Each is left at 0
             // when its field is missing or not an integer.
-            if (status == 4098)
+            if (status == (int)CCBMIpc.IpcReceiveMsgID.Res_PrintChart)
             {
                 stReply.ReplyType = 0;
                 if (2 <= replyData.Length)
