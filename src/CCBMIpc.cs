@@ -280,7 +280,7 @@ namespace PrinterCalibration
                         case (uint)IpcReceiveMsgID.OffLine:
                             // OffLine uses 0xFFFF as its break code, the same value as the initial
                             // m_BreakCode.
-                            this.m_BreakCode = (uint)0xFFFF;
+                            this.m_BreakCode = 0xFFFF;
                             break;
                         default:
                             this.m_BreakCode = this.m_SendMsgID + 1;
@@ -327,8 +327,7 @@ namespace PrinterCalibration
 
         private static void ReceivedLog(object obj)
         {
-            TIpcData rxData = new TIpcData();
-            rxData = (TIpcData)obj;
+            TIpcData rxData = (TIpcData)obj;
             byte[] data = new byte[rxData.dataLen - 1];
             Buffer.BlockCopy(rxData.data, 0, data, 0, data.Length);
             string log = Encoding.GetEncoding("Shift_JIS").GetString(data);

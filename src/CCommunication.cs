@@ -229,7 +229,7 @@ namespace PrinterCalibration
             String ipcReply = "-1";
             String logMsg = String.Empty;
 
-            logMsg = "File Compress, Path:[" + lhaPath.ToString() + "]";
+            logMsg = "File Compress, Path:[" + lhaPath + "]";
             CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_INFO, logMsg);
             // The whole work folder is packed into one archive, and it is only sent when
             // compression succeeded.
@@ -300,7 +300,7 @@ namespace PrinterCalibration
                     }
                 }
 
-                logMsg = "File Decompress, Path:[" + lhaPath.ToString() + "], DstDir:[" + workFolderPath.ToString() + "]";
+                logMsg = "File Decompress, Path:[" + lhaPath + "], DstDir:[" + workFolderPath + "]";
                 CSingleton.Log.LogToMemory(CLog.LEVEL.LOG_INFO, logMsg);
                 lhaResult = CUnlha32Utility.Decompress(lhaPath, workFolderPath);
             }
@@ -546,7 +546,7 @@ namespace PrinterCalibration
                 String revert = (param.Length < 2) ? String.Empty : param[1];
                 chartNo = (param.Length < 3) ? String.Empty : param[2];
                 
-                return (revert == "1") ? true : false;
+                return revert == "1";
             }
             else
             {
@@ -720,7 +720,7 @@ namespace PrinterCalibration
                 {
                     break;
                 }
-                System.Threading.Thread.Sleep((int)1);
+                System.Threading.Thread.Sleep(1);
                 Application.DoEvents();
             }
         }

@@ -94,8 +94,7 @@ namespace PrinterCalibration
 
         public override int InitLibrary()
         {
-            int num = I1iO_InitializeLibrary();
-            return num;
+            return I1iO_InitializeLibrary();
         }
         public override void ReleaseLibrary()
         {

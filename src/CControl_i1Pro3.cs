@@ -172,7 +172,6 @@ namespace PrinterCalibration
             for (int i = 0; i < m_ColorData.Length / 3; i++)
             {
                 CLab.Lab fval = new CLab.Lab();
-                fval = new CLab.Lab();
 
                 fval.L = Convert.ToDouble(m_ColorData[i * 3]);
                 fval.a = Convert.ToDouble(m_ColorData[(i * 3) + 1]);

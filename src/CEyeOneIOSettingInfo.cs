@@ -29,8 +29,8 @@ namespace PrinterCalibration
             // fields start at 0.
             m_CalibrationRetry = 3;
             m_LineColorimetryRetry = 1;
-            m_StartPosition = (PointF)new System.Drawing.Point();
-            m_EndPosition = (PointF)new System.Drawing.Point();
+            m_StartPosition = new PointF();
+            m_EndPosition = new PointF();
         }
 
         public void ReadEyeOneIOSetting(int bootMode, int chartType)

@@ -781,8 +781,7 @@ namespace PrinterCalibration
 		private void CreateUploadAppInfo(string chartNo)
 		{
 			CIni cIni = new CIni();
-			int zero = 0;
-			CPathManager.FolderName folderName = new CPathManager.FolderName(zero, zero.ToString());
+			CPathManager.FolderName folderName = new CPathManager.FolderName(0, "0");
 
 			string filePath = GetUploadAppInfoDat();
 			CFileUtility.CreateDirectory(System.IO.Path.GetDirectoryName(filePath));
