@@ -102,7 +102,7 @@ namespace PrinterCalibration
 		/// whether reading succeeds or throws, and a failed read or any exception returns null
 		/// rather than a partial array.
 		/// </summary>
-		public override CLab.Lab[] GetLineData(int patchNum)
+		public override CLab.Lab[] GetLineData(int lineNo)
 		{
 			CLab.Lab[] colors = new CLab.Lab[m_PatchNum];
 			try
@@ -112,7 +112,7 @@ namespace PrinterCalibration
 					Lab color = new Lab();
 					colors[i] = new CLab.Lab();
 					// A failed read drops the whole strip, as an exception does.
-					if (GetEyeOnePatchData(patchNum, i, ref color) != 0)
+					if (GetEyeOnePatchData(lineNo, i, ref color) != 0)
 					{
 						return null;
 					}
