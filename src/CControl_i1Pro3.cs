@@ -116,27 +116,27 @@ namespace PrinterCalibration
                 m_ColorData = new float[PatchNum * 3];
                 GCHandle gch = GCHandle.Alloc(m_ColorData, GCHandleType.Pinned);
                 IntPtr array = gch.AddrOfPinnedObject();
-                int num = _ScanColorData(PatchNum, array);
+                int scanResult = _ScanColorData(PatchNum, array);
                 gch.Free();
 
-                if (num >= 0)
+                if (scanResult >= 0)
                 {
-                    // Keeps only the patches actually read. For example, PatchNum 10 with num 4
-                    // leaves 12 floats.
-                    Array.Resize(ref m_ColorData, 3 * num);
-                    m_notify(1, num);
+                    // Keeps only the patches actually read. For example, PatchNum 10 with
+                    // scanResult 4 leaves 12 floats.
+                    Array.Resize(ref m_ColorData, 3 * scanResult);
+                    m_notify(1, scanResult);
                 }
                 else
                 {
                     m_ColorData = null;
                     // A negative return is the negated error code. Disconnection stops the thread.
                     // Other errors are only reported while scanning has not been stopped.
-                    if (num == -ERR_DISCONNECTION)
+                    if (scanResult == -ERR_DISCONNECTION)
                     {
-                        m_notify(2, -num);
+                        m_notify(2, -scanResult);
                         break;
                     }
-                    else if (m_Scaning) m_notify(3, -num);
+                    else if (m_Scaning) m_notify(3, -scanResult);
                 }
             }
             m_Scaning = false;
