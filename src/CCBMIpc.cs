@@ -263,24 +263,24 @@ namespace PrinterCalibration
                             // A status of "0" means the wait goes on until Res_PrintEnd, so a
                             // successful print request returns only when printing ends. Any other
                             // status ends the wait at this reply, with the message ID appended.
-                            if ((log.Split('\t')[0]) == "0")
+                            if ((log.Split(Separator)[0]) == "0")
                             {
                                 this.m_BreakCode = (uint)IpcReceiveMsgID.Res_PrintEnd;
                             }
                             else
                             {
                                 this.m_BreakCode = this.m_SendMsgID + 1;
-                                log += '\t' + rxData.messageID.ToString("X");
+                                log += Separator + rxData.messageID.ToString("X");
                             }
                             break;
                         case (uint)IpcReceiveMsgID.Res_PrintEnd:
                             // Res_PrintEnd leaves m_BreakCode unchanged.
-                            log += '\t' + rxData.messageID.ToString("X");
+                            log += Separator + rxData.messageID.ToString("X");
                             break;
                         case (uint)IpcReceiveMsgID.OffLine:
                             // OffLine uses 0xFFFF as its break code, the same value as the initial
                             // m_BreakCode.
-                            this.m_BreakCode = (uint)0xFFFF;
+                            this.m_BreakCode = 0xFFFF;
                             break;
                         default:
                             this.m_BreakCode = this.m_SendMsgID + 1;
@@ -327,8 +327,7 @@ namespace PrinterCalibration
 
         private static void ReceivedLog(object obj)
         {
-            TIpcData rxData = new TIpcData();
-            rxData = (TIpcData)obj;
+            TIpcData rxData = (TIpcData)obj;
             byte[] data = new byte[rxData.dataLen - 1];
             Buffer.BlockCopy(rxData.data, 0, data, 0, data.Length);
             string log = Encoding.GetEncoding("Shift_JIS").GetString(data);

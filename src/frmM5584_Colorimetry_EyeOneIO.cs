@@ -293,7 +293,7 @@ namespace PrinterCalibration
 				{
 					switch (nMsg)
 					{
-						case 0:
+						case (int)CControl_EyeOneIO.NotifyMsg.Offline:
 							LogText = "<Eye-One IO> Colorimeter OffLine. Shown[" + m_isFormShown + "]";
 							// Before the form has been shown there is no window to own the error
 							// dialog. Only the cancel flag is recorded here, and the Shown handler
@@ -310,7 +310,7 @@ namespace PrinterCalibration
 							OffLineCancel();
 							break;
 
-						case 0xFFFF:
+						case (int)CControl_EyeOneIO.NotifyMsg.Error:
 							LogText = "<Eye-One IO> Error : 0x" + nType.ToString("X");
 							break;
 
@@ -364,11 +364,11 @@ namespace PrinterCalibration
 				DialogResult result = DialogResult.No;
 				switch (ChartTypeNo)
 				{
-					case 1:
+					case (int)CModuleDef.Chart.Correct:
 						result = CMsgDialog.ShowErrDialog(this, CMsgIniDef.ErrorID.ERR_2416_END_COLORIMETRY_CORRECT, CMsgDialog.Level.Attention, CMsgDialog.DispBtn.YesNo);
 						break;
 
-					case 2:
+					case (int)CModuleDef.Chart.Verify:
 						result = CMsgDialog.ShowErrDialog(this, CMsgIniDef.ErrorID.ERR_2437_END_COLORIMETRY_VERIFY, CMsgDialog.Level.Attention, CMsgDialog.DispBtn.YesNo);
 						break;
 				}
